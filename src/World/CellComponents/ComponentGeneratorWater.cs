@@ -1,0 +1,48 @@
+using System.Linq;
+using Carthage;
+using Carthage.NBTLib.Tags;
+using Carthage.Types;
+using Carthage.World;
+using Microsoft.Xna.Framework;
+
+namespace NapalmMorning.World.CellComponents
+{
+    /// <summary>
+    /// Places water on a cell whose lowest corner lies below the water level.
+    /// </summary>
+    public class ComponentGeneratorWater : ComponentGenerator
+    {
+        public ComponentGeneratorWater()
+            : base("Water")
+        {
+        }
+
+        public override bool GenerateCell(WorldPlanar world, FloatRect bounds, TerrainGenerator generator, TagCompound componentTag)
+        {
+            // Position and rotation are zero.
+            base.SetBasicTagData(componentTag, Vector3.Zero, Vector3.Zero, false, true);
+
+            // Layer 0 of the generator is the ground height, scaled by heightMult in the same way
+            // the ground generator uses it.
+            float topLeft = (float)generator.GetValue(bounds.left, bounds.top, 0);
+            float topRight = (float)generator.GetValue(bounds.right, bounds.top, 0);
+            float bottomLeft = (float)generator.GetValue(bounds.left, bounds.bottom, 0);
+            float bottomRight = (float)generator.GetValue(bounds.right, bounds.bottom, 0);
+            float minLeft = MathHelper.Min(topLeft, topRight);
+            float minRight = MathHelper.Min(bottomLeft, bottomRight);
+            float maxLeft = MathHelper.Max(topLeft, topRight);
+            float maxRight = MathHelper.Max(bottomLeft, bottomRight);
+            if (CellComponentWater.waterLevel > MathHelper.Min(minLeft, minRight) * ComponentGeneratorGround.heightMult)
+            {
+                // Shallow marks a cell whose highest corner stays above water, meaning the
+                // shoreline crosses it.
+                componentTag.Set(new TagByte("shallow", (byte)(MathHelper.Max(maxLeft, maxRight) * ComponentGeneratorGround.heightMult > CellComponentWater.waterLevel ? 1 : 0)));
+                // Layer 24 is sampled at the top-left corner and stored as "D".
+                componentTag.Set(new TagFloat("D", (float)generator.GetValue(bounds.left, bounds.top, 24)));
+                return true;
+            }
+            // Returning false adds no water to a cell that lies fully above the water level.
+            return false;
+        }
+    }
+}
