@@ -16,7 +16,7 @@ namespace NapalmMorning.AI
 
         public jobState state;
 
-        public Job(Task[] input)
+        public Job(params Task[] input)
         {
             this.state = jobState.notStarted;
             this.tasks = new Task[input.Length];

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Carthage;
+using Utils = Carthage.Utils;
 using Carthage.Types;
 using Carthage.Screens;
 using Carthage.Screens.ScreenComponents;

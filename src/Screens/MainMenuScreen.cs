@@ -1,3 +1,4 @@
+using Carthage;
 using Carthage.Screens;
 using Carthage.Screens.ScreenComponents;
 using Carthage.Screens.ScreenComponents.MenuControls;

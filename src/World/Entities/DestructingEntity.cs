@@ -1,17 +1,13 @@
 using System;
-using Carthage.Diagnostics.Exceptions;
 using Carthage.Graphics;
-using Carthage.Helpers;
 using Carthage.Registries;
 using Carthage.Screens;
 using Carthage.World;
-using Carthage.World.Blocks;
 using Carthage.World.Entities;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using NapalmMorning.Screens;
 using NapalmMorning.World.CellComponents;
-using NapalmMorning.World.Hexes;
 using System.Collections.Generic;
 
 namespace NapalmMorning.World.Entities

@@ -84,7 +84,7 @@ namespace NapalmMorning.World.Entities
             return new EnemySoldier(world, this.position, this.rotation);
         }
 
-        public void AddMorale(float amount, bool positive)
+        public void AddMorale(float amount, bool positive = true)
         {
             // Kept in the range [-1, 1], so the ±0.9 thresholds are reachable but are never passed
             // by much.

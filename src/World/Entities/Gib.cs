@@ -1,6 +1,5 @@
 using System;
 using Carthage.Graphics;
-using Carthage.Helpers;
 using Carthage.Screens;
 using Carthage.World;
 using Carthage.World.Entities;

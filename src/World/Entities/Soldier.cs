@@ -4,7 +4,6 @@ using Carthage.Screens;
 using Carthage.Types;
 using Carthage.World;
 using Carthage.World.Entities;
-using Carthage.World.Props;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -91,7 +90,7 @@ namespace NapalmMorning.World.Entities
             return new Soldier(this.world, this.position, this.rotation);
         }
 
-        public void AddMorale(float amount, bool positive)
+        public void AddMorale(float amount, bool positive = true)
         {
             // The sign comes from the flag, so callers pass a magnitude. For example, 0.8 plus 0.5
             // clamps to 1.
