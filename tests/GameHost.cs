@@ -23,14 +23,10 @@ namespace NapalmMorning.Tests
         readonly ConcurrentQueue<Action> actions = new ConcurrentQueue<Action>();
         public readonly TaskCompletionSource ended = new TaskCompletionSource();
 
-        protected override void Update(GameTime gameTime)
-        {
-            base.Update(gameTime);
-            while (actions.TryDequeue(out Action action))
-                action();
-        }
-
-        /// <summary>Runs the function on the game's thread after a frame's update.</summary>
+        /// <summary>
+        /// Runs the function on the game's thread after a frame is drawn: once a turn of the loop,
+        /// which reads the input anew each turn but may update several times in one.
+        /// </summary>
         public T Do<T>(Func<T> function)
         {
             var result = new TaskCompletionSource<T>();
@@ -67,15 +63,12 @@ namespace NapalmMorning.Tests
                 Do(() => 0);
         }
 
-        /// <summary>Where a world position shows in the window.</summary>
+        /// <summary>Where a world position shows in the window; on the game's thread.</summary>
         public Point ScreenOf(Vector3 position)
         {
-            return Do(() =>
-            {
-                OrbitCamera camera = MainGameScreen.world.viewPort;
-                Vector3 p = GraphicsDevice.Viewport.Project(position, camera.projection, camera.view, Matrix.Identity);
-                return new Point((int)p.X, (int)p.Y);
-            });
+            OrbitCamera camera = MainGameScreen.world.viewPort;
+            Vector3 p = GraphicsDevice.Viewport.Project(position, camera.projection, camera.view, Matrix.Identity);
+            return new Point((int)p.X, (int)p.Y);
         }
 
         TaskCompletionSource<Color[]> capture;
@@ -83,12 +76,15 @@ namespace NapalmMorning.Tests
         protected override void Draw(GameTime gameTime)
         {
             base.Draw(gameTime);
-            if (capture == null)
-                return;
-            Color[] pixels = new Color[GraphicsDevice.PresentationParameters.BackBufferWidth * GraphicsDevice.PresentationParameters.BackBufferHeight];
-            GraphicsDevice.GetBackBufferData(pixels);
-            capture.SetResult(pixels);
-            capture = null;
+            if (capture != null)
+            {
+                Color[] pixels = new Color[GraphicsDevice.PresentationParameters.BackBufferWidth * GraphicsDevice.PresentationParameters.BackBufferHeight];
+                GraphicsDevice.GetBackBufferData(pixels);
+                capture.SetResult(pixels);
+                capture = null;
+            }
+            while (actions.TryDequeue(out Action action))
+                action();
         }
 
         /// <summary>The colour of a pixel of the next frame drawn.</summary>
@@ -151,10 +147,12 @@ namespace NapalmMorning.Tests
     /// <summary>A player's mouse and keyboard, through the X server the game's window is on.</summary>
     public static class Input
     {
-        public static void Xdotool(string arguments)
+        public static string Xdotool(string arguments)
         {
-            using Process process = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false });
+            using Process process = Process.Start(new ProcessStartInfo("xdotool", arguments) { RedirectStandardOutput = true });
+            string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
+            return output.Trim();
         }
 
         /// <summary>

@@ -104,9 +104,9 @@ namespace NapalmMorning.World.CellComponents
             Vector3 minPos = new Vector3(CellLow.cellWidth, 0.0f, CellLow.cellWidth);
             for (int i = 0; i < (highRes ? 9 : 4); i++)
             {
-                while (vertexVals[i, 2] > minPos.Y)
+                while (vertexVals[i, 0] > minPos.Y)
                 {
-                    minPos.Y = vertexVals[i, 2];
+                    minPos.Y = vertexVals[i, 0];
                 }
             }
 

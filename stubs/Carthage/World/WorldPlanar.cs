@@ -250,27 +250,23 @@ namespace Carthage.World
             return GetWorldObject(x, y, ref hit);
         }
 
-        /// <summary>The nearest object whose view box the ray through the screen pixel meets, and where.</summary>
+        /// <summary>
+        /// The nearest entity whose view box the ray through the screen pixel meets, else the
+        /// nearest cell component, and where. Entities come first: one on a slope stands inside
+        /// its cell's ground box.
+        /// </summary>
         public WorldObject GetWorldObject(int x, int y, ref Vector3 hit)
         {
             Viewport viewport = screen.carthage.Device.Viewport;
             Vector3 near = viewport.Unproject(new Vector3(x, y, 0), viewPort.projection, viewPort.view, Matrix.Identity);
             Vector3 far = viewport.Unproject(new Vector3(x, y, 1), viewPort.projection, viewPort.view, Matrix.Identity);
             Ray ray = new Ray(near, Vector3.Normalize(far - near));
-            WorldObject nearest = null;
-            float nearestDistance = float.MaxValue;
-            foreach (WorldObject o in ObjectsInView().Where(o => o.viewable))
-            {
-                float? distance = ray.Intersects(o.absViewBox);
-                if (distance < nearestDistance)
-                {
-                    nearest = o;
-                    nearestDistance = distance.Value;
-                }
-            }
-            if (nearest != null)
-                hit = ray.Position + ray.Direction * nearestDistance;
-            return nearest;
+            var hits = ObjectsInView().Where(o => o.viewable).Select(o => (o, distance: ray.Intersects(o.absViewBox)))
+                .Where(h => h.distance != null).OrderBy(h => !(h.o is Entity)).ThenBy(h => h.distance).ToList();
+            if (hits.Count == 0)
+                return null;
+            hit = ray.Position + ray.Direction * hits[0].distance.Value;
+            return hits[0].o;
         }
 
         /// <summary>The objects in front of the camera whose box centre shows inside the screen rectangle.</summary>
