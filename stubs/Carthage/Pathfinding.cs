@@ -27,7 +27,7 @@ namespace Carthage.Pathfinding
     public class Pathfinder
     {
         /// <summary>Cells looked at before a search gives up, which keeps a frame short.</summary>
-        public int searchLimit = 4096;
+        public int searchLimit = 1024;
         readonly WorldPlanar world;
 
         public Pathfinder(WorldPlanar world)

@@ -105,6 +105,20 @@ namespace Carthage.World
             get { return cells.Cast<CellHigh>(); }
         }
 
+        BoundingBox? bounding;
+
+        /// <summary>The box around the view boxes of all the cluster's components.</summary>
+        public BoundingBox box
+        {
+            get
+            {
+                if (bounding == null)
+                    bounding = BoundingBox.CreateMerged(new BoundingBox(new Vector3(bounds.left, 0, bounds.top), new Vector3(bounds.right, 0, bounds.bottom)),
+                        Cells.SelectMany(c => c.cellComponents.Values).Select(c => c.absViewBox).Aggregate(BoundingBox.CreateMerged));
+                return bounding.Value;
+            }
+        }
+
         internal TagCompound Save()
         {
             TagCompound tag = new TagCompound(coordinates.X + "|" + coordinates.Y);

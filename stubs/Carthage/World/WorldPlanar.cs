@@ -183,10 +183,12 @@ namespace Carthage.World
             }
         }
 
+        /// <summary>Draws the clusters in the camera's view, then the entities, then what is see-through.</summary>
         public void Draw(GameTime gameTime, BasicEffect effect)
         {
             GraphicsDevice device = screen.carthage.Device;
-            List<ClusterPlanar> visible = VisibleClusters.ToList();
+            BoundingFrustum frustum = new BoundingFrustum(viewPort.view * viewPort.projection);
+            List<ClusterPlanar> visible = VisibleClusters.Where(c => frustum.Intersects(c.box)).ToList();
             foreach (ClusterPlanar cluster in visible)
                 cluster.Draw(device, effect, false);
             entityManager.Draw(gameTime);
