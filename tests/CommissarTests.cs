@@ -27,6 +27,21 @@ namespace NapalmMorning.Tests
             Input.Key(game, "q", frames);
         }
 
+        /// <summary>
+        /// Takes the trees out of the cells around a point: a tree's collision box reaches 20
+        /// units or more, and takes in any bullet, flame or gib that starts inside it at once.
+        /// </summary>
+        public static void ClearTrees(TestGame game, Vector3 centre)
+        {
+            WorldPlanar world = game.MainGameScreen.world;
+            game.Do(() =>
+            {
+                for (int x = -64; x <= 64; x += 8)
+                    for (int z = -64; z <= 64; z += 8)
+                        world.GetCellHigh(new Vector2(centre.X + x, centre.Z + z)).cellComponents.Remove("Tree");
+            });
+        }
+
         /// <summary>Clicks the first of the objects that shows under the cursor at its middle.</summary>
         public static T Select<T>(TestGame game, params T[] objects) where T : WorldObject
         {
@@ -108,13 +123,7 @@ namespace NapalmMorning.Tests
             Soldier[] inRange = SoldiersInRange(game);
             Assert.True(inRange.Length > 1);
             Soldier executed = Select(game, inRange);
-            // A tree's collision box reaches 20 units or more, and takes in any gib that starts inside it.
-            game.Do(() =>
-            {
-                for (int x = -48; x <= 48; x += 8)
-                    for (int z = -48; z <= 48; z += 8)
-                        screen.world.GetCellHigh(new Vector2(executed.position.X + x, executed.position.Z + z)).cellComponents.Remove("Tree");
-            });
+            ClearTrees(game, executed.position);
             int gibs = game.Do(() => screen.world.entityManager.entities.OfType<Gib>().Count());
 
             // Gibs fall for less than a second; at a few frames a second they are looked for at once.

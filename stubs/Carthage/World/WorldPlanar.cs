@@ -214,10 +214,13 @@ namespace Carthage.World
             return cluster.cells[i, j];
         }
 
-        /// <summary>The components of the generated cells within the margin of an X/Z area.</summary>
+        /// <summary>
+        /// The components of the generated cells within a margin of an X/Z area: boxes reach past
+        /// their cells, a tree's by up to about 36 units.
+        /// </summary>
         IEnumerable<CellComponent> ComponentsNear(float left, float top, float right, float bottom)
         {
-            float margin = 32;
+            float margin = 40;
             for (float x = left - margin; x <= right + margin; x += CellLow.cellWidth)
                 for (float z = top - margin; z <= bottom + margin; z += CellLow.cellWidth)
                 {

@@ -1,0 +1,125 @@
+using System;
+using System.Linq;
+using Carthage.World;
+using Microsoft.Xna.Framework;
+using NapalmMorning.AI.Tasks;
+using NapalmMorning.Screens;
+using NapalmMorning.World.CellComponents;
+using NapalmMorning.World.Entities;
+using Xunit;
+
+namespace NapalmMorning.Tests
+{
+    public class CombatTests
+    {
+        static Vector3 Ground(WorldPlanar world, float x, float z)
+        {
+            return new Vector3(x, world.generator.GetValue(x, z, 0) * ComponentGeneratorGround.heightMult, z);
+        }
+
+        static EnemySoldier PlaceEnemy(TestGame game, Vector3 near)
+        {
+            WorldPlanar world = game.MainGameScreen.world;
+            return game.Do(() =>
+            {
+                EnemySoldier enemy = new EnemySoldier(world, Ground(world, near.X, near.Z), Vector3.Zero);
+                world.entityManager.Add(enemy);
+                return enemy;
+            });
+        }
+
+        [Fact]
+        public void RAndFSendTheKeenSoldiersInRangeToShootAndBurnTheTarget()
+        {
+            TestGame game = GameHost.NewGame();
+            MainGameScreen screen = game.MainGameScreen;
+            Vector3 commissar = game.Do(() => screen.commissar.position);
+            CommissarTests.ClearTrees(game, commissar);
+            EnemySoldier enemy = PlaceEnemy(game, commissar + new Vector3(-25, 0, 0));
+            game.Frames(2);
+            CommissarTests.Select(game, enemy);
+            float destructionCaused = CellHigh.DestructionCounter;
+
+            Input.Key(game, "q", 60);
+            Soldier[] keen = game.Do(() => screen.commissar.interactionRangeObjects.OfType<Soldier>().Where(s => Math.Abs(s.Morale) > 0.5f).ToArray());
+            Assert.NotEmpty(keen);
+            Input.Key(game, "r");
+            Assert.All(keen, s => Assert.False(s.Flamethrower));
+            Assert.All(keen, s => Assert.NotEmpty(s.Jobs));
+            int[] jobs = game.Do(() => keen.Select(s => s.Jobs.Count).ToArray());
+            Input.Xdotool("keydown Shift_L");
+            Input.Key(game, "r");
+            Input.Xdotool("keyup Shift_L");
+            Assert.True(game.Do(() => keen.Select(s => s.Jobs.Count).Sum()) > jobs.Sum());
+
+            game.WaitUntil(() => screen.world.entityManager.entities.OfType<Bullet>().Any() && CellHigh.DestructionCounter > destructionCaused, 60);
+            var hud = game.Do(() => (shown: screen.ScoreText.text, caused: Math.Round(CellHigh.DestructionCounter * 100)));
+            Assert.StartsWith("Destruction Caused: " + hud.caused + "\n", hud.shown);
+
+            // The first enemy may be dead of the bullets by now.
+            CommissarTests.Select(game, PlaceEnemy(game, commissar + new Vector3(0, 0, -25)));
+            Input.Key(game, "q", 30);
+            keen = game.Do(() => screen.commissar.interactionRangeObjects.OfType<Soldier>().Where(s => Math.Abs(s.Morale) > 0.5f).ToArray());
+            Assert.NotEmpty(keen);
+            float[] morale = keen.Select(s => s.Morale).ToArray();
+            destructionCaused = CellHigh.DestructionCounter;
+            Input.Key(game, "f");
+            Assert.All(keen, s => Assert.True(s.Flamethrower));
+            game.WaitUntil(() => screen.world.entityManager.entities.OfType<Flame>().Any() && CellHigh.DestructionCounter > destructionCaused, 60);
+            // Each flame costs its thrower 2% of its morale.
+            game.WaitUntil(() => keen.Where((s, i) => Math.Abs(s.Morale) < Math.Abs(morale[i]) * 0.99f).Any(), 30);
+        }
+
+        [Fact]
+        public void RightClickOnTheGroundSendsTheSoldiersInRangeThere()
+        {
+            TestGame game = GameHost.NewGame();
+            MainGameScreen screen = game.MainGameScreen;
+            Soldier[] inRange = game.Do(() => screen.commissar.interactionRangeObjects.OfType<Soldier>().ToArray());
+            Assert.NotEmpty(inRange);
+            CommissarTests.ClearTrees(game, screen.commissar.position);
+            var target = game.Do(() =>
+            {
+                Vector3 hit = Vector3.Zero;
+                Point at = Enumerable.Range(0, 400).Select(i => new Point(100 + i % 20 * 54, 100 + i / 20 * 27))
+                    .First(p => screen.world.GetWorldObject(p.X, p.Y, ref hit) is CellComponentGround && Vector3.Distance(hit, screen.commissar.position) > 24);
+                screen.world.GetWorldObject(at.X, at.Y, ref hit);
+                return (at, hit);
+            });
+            float[] before = inRange.Select(s => Vector2.Distance(new Vector2(s.position.X, s.position.Z), new Vector2(target.hit.X, target.hit.Z))).ToArray();
+
+            Input.Click(game, target.at.X, target.at.Y, 3);
+            Assert.All(inRange, s => Assert.IsType<TaskMove>(game.Do(() => s.Jobs.Peek().GetCurrentTask())));
+            game.WaitUntil(() => inRange.Select((s, i) => Vector2.Distance(new Vector2(s.position.X, s.position.Z), new Vector2(target.hit.X, target.hit.Z)) < before[i] - 5).All(b => b), 30);
+        }
+
+        [Fact]
+        public void EnemiesAttackSoldiersNearbyAndDefectOrDieOfTheirMorale()
+        {
+            TestGame game = GameHost.NewGame();
+            MainGameScreen screen = game.MainGameScreen;
+            Soldier soldier = game.Do(() => screen.world.entityManager.entities.OfType<Soldier>().First());
+            CommissarTests.ClearTrees(game, soldier.position);
+            EnemySoldier attacker = PlaceEnemy(game, soldier.position + new Vector3(20, 0, 0));
+            game.WaitUntil(() => attacker.Jobs.Any(j => j.GetCurrentTask() is TaskEnemyAttack), 10);
+            game.WaitUntil(() => screen.world.entityManager.entities.OfType<Bullet>().Any(), 30);
+
+            Vector3 commissar = game.Do(() => screen.commissar.position);
+            EnemySoldier defector = PlaceEnemy(game, commissar + new Vector3(2, 0, 0));
+            game.Frames(2);
+            Input.Xdotool("keydown q");
+            game.WaitUntil(() => !screen.world.entityManager.entities.Contains(defector), 30);
+            Input.Xdotool("keyup q");
+            Assert.Contains(game.Do(() => screen.world.entityManager.entities.OfType<Soldier>().ToList()), s => s.position.X == defector.position.X && s.position.Z == defector.position.Z);
+            Assert.True(defector.Morale > 0.9f);
+
+            EnemySoldier doomed = PlaceEnemy(game, commissar + new Vector3(-2, 0, 0));
+            game.Do(() => ((CellComponentDestructible)screen.world.GetCellHigh(new Vector2(doomed.position.X, doomed.position.Z)).cellComponents["Ground"]).AddDestruction(1));
+            game.WaitUntil(() => doomed.Morale < -0.91f, 60);
+            Assert.Contains(doomed, game.Do(() => screen.world.entityManager.entities.ToList()));
+            Input.Key(game, "q", 1);
+            Assert.DoesNotContain(doomed, game.Do(() => screen.world.entityManager.entities.ToList()));
+            Assert.True(doomed.Health < 0);
+        }
+    }
+}
