@@ -21,6 +21,7 @@ namespace NapalmMorning
         public MainGameScreen MainGameScreen;
         public MainMenuScreen MainMenuScreen;
         public CreditsScreen CreditsScreen;
+        public PauseMenuScreen PauseMenuScreen;
 
         public AudioEngine audioEngine;
         public SoundBank soundBank;
@@ -47,6 +48,9 @@ namespace NapalmMorning
 
             CreditsScreen = new CreditsScreen(this, "CreditsScreen");
             ScreenRegistry.Add(CreditsScreen);
+
+            PauseMenuScreen = new PauseMenuScreen(this, "PauseMenu");
+            ScreenRegistry.Add(PauseMenuScreen);
 
             // The cell components and colour maps are registered and loaded after the menu screen
             // loads, so nothing in the screen loading may depend on them.

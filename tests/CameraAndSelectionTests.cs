@@ -55,8 +55,7 @@ namespace NapalmMorning.Tests
         public void ResizingTheWindowReshapesTheScreens()
         {
             TestGame game = GameHost.NewGame();
-            game.Do(() => game.Window.Title = "Napalm Morning under test");
-            string window = Input.Xdotool("search --name \"Napalm Morning under test\"");
+            string window = GameHost.window;
             try
             {
                 Input.Xdotool($"windowsize {window} 800 600");

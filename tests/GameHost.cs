@@ -104,6 +104,8 @@ namespace NapalmMorning.Tests
     public static class GameHost
     {
         static TestGame game;
+        /// <summary>The X window of the game.</summary>
+        public static string window;
 
         public static TestGame Menu()
         {
@@ -118,7 +120,11 @@ namespace NapalmMorning.Tests
                     catch (Exception e) { testGame.ended.SetException(e); }
                 }) { IsBackground = true, Name = "Game" }.Start();
                 game = started.Task.Result;
+                game.Do(() => game.Window.Title = "Napalm Morning under test");
+                window = Input.Xdotool("search --name \"Napalm Morning under test\"");
             }
+            // Another program's window (the exit test's) may have taken the keyboard with it.
+            Input.Xdotool($"windowfocus {window}");
             game.Do(() =>
             {
                 while (game.ScreenManager.TopScreen != null)
@@ -139,7 +145,9 @@ namespace NapalmMorning.Tests
             TestGame game = Menu();
             Input.Click(game, 640, 264);
             game.WaitUntil(() => game.MainGameScreen.commissar?.world == game.MainGameScreen.world);
-            game.Frames(2);
+            // The camera eases from its starting distance to the farthest allowed.
+            OrbitCamera camera = game.MainGameScreen.world.viewPort;
+            game.WaitUntil(() => Math.Abs(camera.CurrentDistance - camera.maxDistance) < 0.01f, 10);
             return game;
         }
     }
