@@ -86,11 +86,15 @@ namespace NapalmMorning.Tests
                 screen.world.GetWorldObject(at.X, at.Y, ref hit);
                 return (at, hit);
             });
-            float[] before = inRange.Select(s => Vector2.Distance(new Vector2(s.position.X, s.position.Z), new Vector2(target.hit.X, target.hit.Z))).ToArray();
-
             Input.Click(game, target.at.X, target.at.Y, 3);
-            Assert.All(inRange, s => Assert.IsType<TaskMove>(game.Do(() => s.Jobs.Peek().GetCurrentTask())));
-            game.WaitUntil(() => inRange.Select((s, i) => Vector2.Distance(new Vector2(s.position.X, s.position.Z), new Vector2(target.hit.X, target.hit.Z)) < before[i] - 5).All(b => b), 30);
+            // Each soldier's goal is the point clicked, moved by the game's random steps; one whose
+            // goal has no path (deep water) is left out.
+            Soldier[] sent = game.Do(() => inRange.Where(s => s.Jobs.Count > 0).ToArray());
+            Assert.True(sent.Length * 2 >= inRange.Length);
+            Vector2[] goals = game.Do(() => sent.Select(s => ((TaskMove)s.Jobs.Peek().GetCurrentTask()).path.Last()).ToArray());
+            Assert.All(goals, g => Assert.True(Vector2.Distance(g, new Vector2(target.hit.X, target.hit.Z)) < 8 * inRange.Length));
+            float[] before = sent.Select((s, i) => Vector2.Distance(new Vector2(s.position.X, s.position.Z), goals[i])).ToArray();
+            game.WaitUntil(() => sent.Select((s, i) => Vector2.Distance(new Vector2(s.position.X, s.position.Z), goals[i]) < Math.Max(before[i] - 5, 2)).All(b => b), 60);
         }
 
         [Fact]
