@@ -12,32 +12,16 @@ namespace NapalmMorning.Tests
 {
     public class CombatTests
     {
-        static Vector3 Ground(WorldPlanar world, float x, float z)
-        {
-            return new Vector3(x, world.generator.GetValue(x, z, 0) * ComponentGeneratorGround.heightMult, z);
-        }
-
-        static EnemySoldier PlaceEnemy(TestGame game, Vector3 near)
-        {
-            WorldPlanar world = game.MainGameScreen.world;
-            return game.Do(() =>
-            {
-                EnemySoldier enemy = new EnemySoldier(world, Ground(world, near.X, near.Z), Vector3.Zero);
-                world.entityManager.Add(enemy);
-                return enemy;
-            });
-        }
-
         [Fact]
         public void RAndFSendTheKeenSoldiersInRangeToShootAndBurnTheTarget()
         {
             TestGame game = GameHost.NewGame();
             MainGameScreen screen = game.MainGameScreen;
             Vector3 commissar = game.Do(() => screen.commissar.position);
-            CommissarTests.ClearTrees(game, commissar);
-            EnemySoldier enemy = PlaceEnemy(game, commissar + new Vector3(-25, 0, 0));
+            Scene.ClearTrees(game, commissar);
+            EnemySoldier enemy = Scene.PlaceEnemy(game, commissar + new Vector3(-25, 0, 0));
             game.Frames(2);
-            CommissarTests.Select(game, enemy);
+            Scene.Select(game, enemy);
             float destructionCaused = CellHigh.DestructionCounter;
 
             Input.Key(game, "q", 60);
@@ -57,7 +41,7 @@ namespace NapalmMorning.Tests
             Assert.StartsWith("Destruction Caused: " + hud.caused + "\n", hud.shown);
 
             // The first enemy may be dead of the bullets by now.
-            CommissarTests.Select(game, PlaceEnemy(game, commissar + new Vector3(0, 0, -25)));
+            Scene.Select(game, Scene.PlaceEnemy(game, commissar + new Vector3(0, 0, -25)));
             Input.Key(game, "q", 30);
             keen = game.Do(() => screen.commissar.interactionRangeObjects.OfType<Soldier>().Where(s => Math.Abs(s.Morale) > 0.5f).ToArray());
             Assert.NotEmpty(keen);
@@ -77,7 +61,7 @@ namespace NapalmMorning.Tests
             MainGameScreen screen = game.MainGameScreen;
             Soldier[] inRange = game.Do(() => screen.commissar.interactionRangeObjects.OfType<Soldier>().ToArray());
             Assert.NotEmpty(inRange);
-            CommissarTests.ClearTrees(game, screen.commissar.position);
+            Scene.ClearTrees(game, screen.commissar.position);
             var target = game.Do(() =>
             {
                 Vector3 hit = Vector3.Zero;
@@ -103,13 +87,13 @@ namespace NapalmMorning.Tests
             TestGame game = GameHost.NewGame();
             MainGameScreen screen = game.MainGameScreen;
             Soldier soldier = game.Do(() => screen.world.entityManager.entities.OfType<Soldier>().First());
-            CommissarTests.ClearTrees(game, soldier.position);
-            EnemySoldier attacker = PlaceEnemy(game, soldier.position + new Vector3(20, 0, 0));
+            Scene.ClearTrees(game, soldier.position);
+            EnemySoldier attacker = Scene.PlaceEnemy(game, soldier.position + new Vector3(20, 0, 0));
             game.WaitUntil(() => attacker.Jobs.Any(j => j.GetCurrentTask() is TaskEnemyAttack), 10);
             game.WaitUntil(() => screen.world.entityManager.entities.OfType<Bullet>().Any(), 30);
 
             Vector3 commissar = game.Do(() => screen.commissar.position);
-            EnemySoldier defector = PlaceEnemy(game, commissar + new Vector3(2, 0, 0));
+            EnemySoldier defector = Scene.PlaceEnemy(game, commissar + new Vector3(2, 0, 0));
             game.Frames(2);
             Input.Xdotool("keydown q");
             game.WaitUntil(() => !screen.world.entityManager.entities.Contains(defector), 30);
@@ -117,7 +101,7 @@ namespace NapalmMorning.Tests
             Assert.Contains(game.Do(() => screen.world.entityManager.entities.OfType<Soldier>().ToList()), s => s.position.X == defector.position.X && s.position.Z == defector.position.Z);
             Assert.True(defector.Morale > 0.9f);
 
-            EnemySoldier doomed = PlaceEnemy(game, commissar + new Vector3(-2, 0, 0));
+            EnemySoldier doomed = Scene.PlaceEnemy(game, commissar + new Vector3(-2, 0, 0));
             game.Do(() => ((CellComponentDestructible)screen.world.GetCellHigh(new Vector2(doomed.position.X, doomed.position.Z)).cellComponents["Ground"]).AddDestruction(1));
             game.WaitUntil(() => doomed.Morale < -0.91f, 60);
             Assert.Contains(doomed, game.Do(() => screen.world.entityManager.entities.ToList()));

@@ -12,11 +12,6 @@ namespace NapalmMorning.Tests
 {
     public class CommissarTests
     {
-        static Vector3 Ground(WorldPlanar world, float x, float z)
-        {
-            return new Vector3(x, world.generator.GetValue(x, z, 0) * ComponentGeneratorGround.heightMult, z);
-        }
-
         static Soldier[] SoldiersInRange(TestGame game)
         {
             return game.Do(() => game.MainGameScreen.commissar.interactionRangeObjects.OfType<Soldier>().ToArray());
@@ -25,32 +20,6 @@ namespace NapalmMorning.Tests
         static void RaiseMorale(TestGame game, int frames)
         {
             Input.Key(game, "q", frames);
-        }
-
-        /// <summary>
-        /// Takes the trees out of the cells around a point: a tree's collision box reaches 20
-        /// units or more, and takes in any bullet, flame or gib that starts inside it at once.
-        /// </summary>
-        public static void ClearTrees(TestGame game, Vector3 centre)
-        {
-            WorldPlanar world = game.MainGameScreen.world;
-            game.Do(() =>
-            {
-                for (int x = -64; x <= 64; x += 8)
-                    for (int z = -64; z <= 64; z += 8)
-                        world.GetCellHigh(new Vector2(centre.X + x, centre.Z + z)).cellComponents.Remove("Tree");
-            });
-        }
-
-        /// <summary>Clicks the first of the objects that shows under the cursor at its middle.</summary>
-        public static T Select<T>(TestGame game, params T[] objects) where T : WorldObject
-        {
-            WorldPlanar world = game.MainGameScreen.world;
-            var target = game.Do(() => objects.Select(o => (o, at: game.ScreenOf((o.absViewBox.Min + o.absViewBox.Max) / 2)))
-                .First(t => t.at.X > 10 && t.at.X < 1270 && t.at.Y > 10 && t.at.Y < 710 && world.GetWorldObject(t.at.X, t.at.Y) == t.o));
-            Input.Click(game, target.at.X, target.at.Y);
-            Assert.Contains(target.o, game.MainGameScreen.selectedObjects);
-            return target.o;
         }
 
         [Fact]
@@ -84,7 +53,7 @@ namespace NapalmMorning.Tests
             CellHigh calm = game.Do(() => Enumerable.Range(0, 400).Select(i => screen.world.GetCellHigh(new Vector2(commissar.position.X + i % 20 * 8, commissar.position.Z + i / 20 * 8)))
                 .Where(c => !c.cellComponents.ContainsKey("Water")).MinBy(c => c.Destruction));
             Assert.True(calm.Destruction < 0.4f);
-            game.Do(() => commissar.position = Ground(screen.world, calm.bounds.left + 4, calm.bounds.top + 4));
+            game.Do(() => commissar.position = Scene.Ground(screen.world, calm.bounds.left + 4, calm.bounds.top + 4));
             game.WaitUntil(() => commissar.Joy < 0.4f, 10);
             game.Frames(2);
             Assert.EndsWith(commissar.Joy > 0.2f ? "Joy Level: Unsatisfied" : "Joy Level: Bored", screen.ScoreText.text);
@@ -97,13 +66,7 @@ namespace NapalmMorning.Tests
         {
             TestGame game = GameHost.NewGame();
             MainGameScreen screen = game.MainGameScreen;
-            Vector3 near = game.Do(() => screen.commissar.position + new Vector3(3, 0, 0));
-            EnemySoldier enemy = game.Do(() =>
-            {
-                EnemySoldier e = new EnemySoldier(screen.world, Ground(screen.world, near.X, near.Z), Vector3.Zero);
-                screen.world.entityManager.Add(e);
-                return e;
-            });
+            EnemySoldier enemy = Scene.PlaceEnemy(game, game.Do(() => screen.commissar.position + new Vector3(3, 0, 0)));
             game.Frames(2);
             Soldier[] inRange = SoldiersInRange(game);
             Assert.NotEmpty(inRange);
@@ -122,18 +85,14 @@ namespace NapalmMorning.Tests
             MainGameScreen screen = game.MainGameScreen;
             Soldier[] inRange = SoldiersInRange(game);
             Assert.True(inRange.Length > 1);
-            Soldier executed = Select(game, inRange);
-            ClearTrees(game, executed.position);
+            Soldier executed = Scene.Select(game, inRange);
+            Scene.ClearTrees(game, executed.position);
             int gibs = game.Do(() => screen.world.entityManager.entities.OfType<Gib>().Count());
 
-            // Gibs fall for less than a second; at a few frames a second they are looked for at once.
-            Input.Xdotool("keydown e");
-            var entities = game.Do(() => screen.world.entityManager.entities.ToList());
-            game.WaitUntil(() => !(entities = screen.world.entityManager.entities.ToList()).Contains(executed), 5);
-            Input.Xdotool("keyup e");
+            var entities = Scene.Execute(game, executed);
             Assert.DoesNotContain(executed.Floatie, entities);
             Assert.DoesNotContain(executed, screen.selectedObjects);
-            Assert.True(entities.OfType<Gib>().Count() >= gibs + 8, $"{gibs} {entities.OfType<Gib>().Count()} {string.Join(" ", entities.OfType<Gib>().Select(g => g.LifeTime.TotalMilliseconds + "/" + (g.position - executed.position)))}");
+            Assert.True(entities.OfType<Gib>().Count() >= gibs + 8);
             Assert.Contains(inRange, s => s.Morale == -0.25f);
             Assert.All(inRange.Where(s => s != executed), s => Assert.True(s.Morale == -0.25f || !game.Do(() => screen.commissar.interactionRangeObjects.Contains(s))));
         }

@@ -53,13 +53,10 @@ namespace NapalmMorning.Tests
             Assert.False(game.Do(() => game.Console.open));
 
             Soldier[] inRange = game.Do(() => screen.commissar.interactionRangeObjects.OfType<Soldier>().ToArray());
-            Soldier executed = CommissarTests.Select(game, inRange);
-            CommissarTests.ClearTrees(game, executed.position);
+            Soldier executed = Scene.Select(game, inRange);
+            Scene.ClearTrees(game, executed.position);
             int gibs = game.Do(() => screen.world.entityManager.entities.OfType<Gib>().Count());
-            Input.Xdotool("keydown e");
-            var entities = game.Do(() => screen.world.entityManager.entities.ToList());
-            game.WaitUntil(() => !(entities = screen.world.entityManager.entities.ToList()).Contains(executed), 5);
-            Input.Xdotool("keyup e");
+            var entities = Scene.Execute(game, executed);
             Assert.True(entities.OfType<Gib>().Count() >= gibs + 32);
 
             Assert.Equal(new[] { "> toggleludicrousgibs", "Ludicrous Gibs disabled." }, Type(game, "toggleludicrousgibs"));

@@ -46,15 +46,29 @@ namespace NapalmMorning.Tests
             Do(() => { action(); return 0; });
         }
 
-        /// <summary>Waits, frame by frame, until the condition holds.</summary>
+        /// <summary>Waits until the condition holds, looking after every frame on the game's thread.</summary>
         public void WaitUntil(Func<bool> condition, int seconds = 120)
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!Do(condition))
+            var met = new TaskCompletionSource<bool>();
+            void Check()
             {
-                Assert.True(watch.Elapsed.TotalSeconds < seconds, "Timed out waiting for the game");
-                Thread.Sleep(20);
+                if (met.Task.IsCompleted)
+                    return;
+                try
+                {
+                    if (condition())
+                        met.TrySetResult(true);
+                    else
+                        actions.Enqueue(Check);
+                }
+                catch (Exception e) { met.TrySetException(e); }
             }
+            actions.Enqueue(Check);
+            Task.WaitAny(new Task[] { met.Task, ended.Task }, TimeSpan.FromSeconds(seconds));
+            if (ended.Task.IsCompleted && !met.Task.IsCompleted)
+                ended.Task.GetAwaiter().GetResult();
+            met.TrySetResult(false);
+            Assert.True(met.Task.GetAwaiter().GetResult(), "Timed out waiting for the game");
         }
 
         public void Frames(int count)
@@ -83,7 +97,7 @@ namespace NapalmMorning.Tests
                 capture.SetResult(pixels);
                 capture = null;
             }
-            while (actions.TryDequeue(out Action action))
+            for (int count = actions.Count; count > 0 && actions.TryDequeue(out Action action); count--)
                 action();
         }
 

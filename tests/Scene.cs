@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using System.Linq;
+using Carthage.World;
+using Carthage.World.Entities;
+using Microsoft.Xna.Framework;
+using NapalmMorning.World.CellComponents;
+using NapalmMorning.World.Entities;
+using Xunit;
+
+namespace NapalmMorning.Tests
+{
+    /// <summary>What the tests set up in a game's world, and how they pick things in it.</summary>
+    public static class Scene
+    {
+        public static Vector3 Ground(WorldPlanar world, float x, float z)
+        {
+            return new Vector3(x, world.generator.GetValue(x, z, 0) * ComponentGeneratorGround.heightMult, z);
+        }
+
+        public static EnemySoldier PlaceEnemy(TestGame game, Vector3 near)
+        {
+            WorldPlanar world = game.MainGameScreen.world;
+            return game.Do(() =>
+            {
+                EnemySoldier enemy = new EnemySoldier(world, Ground(world, near.X, near.Z), Vector3.Zero);
+                world.entityManager.Add(enemy);
+                return enemy;
+            });
+        }
+
+        /// <summary>
+        /// Takes the trees out of the cells around a point: a tree's collision box reaches 20
+        /// units or more, and takes in any bullet, flame or gib that starts inside it at once.
+        /// </summary>
+        public static void ClearTrees(TestGame game, Vector3 centre)
+        {
+            WorldPlanar world = game.MainGameScreen.world;
+            game.Do(() =>
+            {
+                for (int x = -64; x <= 64; x += 8)
+                    for (int z = -64; z <= 64; z += 8)
+                        world.GetCellHigh(new Vector2(centre.X + x, centre.Z + z)).cellComponents.Remove("Tree");
+            });
+        }
+
+        /// <summary>Clicks the first of the objects that shows under the cursor at its middle.</summary>
+        public static T Select<T>(TestGame game, params T[] objects) where T : WorldObject
+        {
+            WorldPlanar world = game.MainGameScreen.world;
+            var target = game.Do(() => objects.Select(o => (o, at: game.ScreenOf((o.absViewBox.Min + o.absViewBox.Max) / 2)))
+                .First(t => t.at.X > 10 && t.at.X < 1270 && t.at.Y > 10 && t.at.Y < 710 && world.GetWorldObject(t.at.X, t.at.Y) == t.o));
+            Input.Click(game, target.at.X, target.at.Y);
+            Assert.Contains(target.o, game.MainGameScreen.selectedObjects);
+            return target.o;
+        }
+    
+        /// <summary>
+        /// Holds E until the soldier is gone and answers the entities of that frame. Gibs fall for
+        /// under a second, and a slow frame here runs up to half a second of updates, so the key is
+        /// sent from the game's thread with the watch already on.
+        /// </summary>
+        public static List<Entity> Execute(TestGame game, Soldier soldier)
+        {
+            List<Entity> entities = null;
+            bool pressed = false;
+            game.WaitUntil(() =>
+            {
+                if (!pressed)
+                {
+                    Input.Xdotool("keydown e");
+                    return !(pressed = true);
+                }
+                return !(entities = game.MainGameScreen.world.entityManager.entities.ToList()).Contains(soldier);
+            }, 5);
+            Input.Xdotool("keyup e");
+            return entities;
+        }
+    }
+}
