@@ -25,7 +25,7 @@ namespace NapalmMorning.Tests
             float destructionCaused = CellHigh.DestructionCounter;
 
             Input.Key(game, "q", 60);
-            Soldier[] keen = game.Do(() => screen.commissar.interactionRangeObjects.OfType<Soldier>().Where(s => Math.Abs(s.Morale) > 0.5f).ToArray());
+            Soldier[] keen = Scene.SoldiersInRange(game).Where(s => Math.Abs(s.Morale) > 0.5f).ToArray();
             Assert.NotEmpty(keen);
             Input.Key(game, "r");
             Assert.All(keen, s => Assert.False(s.Flamethrower));
@@ -43,7 +43,7 @@ namespace NapalmMorning.Tests
             // The first enemy may be dead of the bullets by now.
             Scene.Select(game, Scene.PlaceEnemy(game, commissar + new Vector3(0, 0, -25)));
             Input.Key(game, "q", 30);
-            keen = game.Do(() => screen.commissar.interactionRangeObjects.OfType<Soldier>().Where(s => Math.Abs(s.Morale) > 0.5f).ToArray());
+            keen = Scene.SoldiersInRange(game).Where(s => Math.Abs(s.Morale) > 0.5f).ToArray();
             Assert.NotEmpty(keen);
             float[] morale = keen.Select(s => s.Morale).ToArray();
             destructionCaused = CellHigh.DestructionCounter;
@@ -59,7 +59,7 @@ namespace NapalmMorning.Tests
         {
             TestGame game = GameHost.NewGame();
             MainGameScreen screen = game.MainGameScreen;
-            Soldier[] inRange = game.Do(() => screen.commissar.interactionRangeObjects.OfType<Soldier>().ToArray());
+            Soldier[] inRange = Scene.SoldiersInRange(game);
             Assert.NotEmpty(inRange);
             Scene.ClearTrees(game, screen.commissar.position);
             var target = game.Do(() =>

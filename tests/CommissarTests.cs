@@ -12,16 +12,6 @@ namespace NapalmMorning.Tests
 {
     public class CommissarTests
     {
-        static Soldier[] SoldiersInRange(TestGame game)
-        {
-            return game.Do(() => game.MainGameScreen.commissar.interactionRangeObjects.OfType<Soldier>().ToArray());
-        }
-
-        static void RaiseMorale(TestGame game, int frames)
-        {
-            Input.Key(game, "q", frames);
-        }
-
         [Fact]
         public void CommissarWalksWithTheCameraAndEnjoysTheDestruction()
         {
@@ -68,11 +58,11 @@ namespace NapalmMorning.Tests
             MainGameScreen screen = game.MainGameScreen;
             EnemySoldier enemy = Scene.PlaceEnemy(game, game.Do(() => screen.commissar.position + new Vector3(3, 0, 0)));
             game.Frames(2);
-            Soldier[] inRange = SoldiersInRange(game);
+            Soldier[] inRange = Scene.SoldiersInRange(game);
             Assert.NotEmpty(inRange);
             Soldier[] outOfRange = game.Do(() => screen.world.entityManager.entities.OfType<Soldier>().Except(inRange).ToArray());
 
-            RaiseMorale(game, 20);
+            Input.Key(game, "q", 20);
             Assert.All(inRange, s => Assert.InRange(s.Morale, 0.2f, 1f));
             Assert.True(enemy.Morale > 0.15f);
             Assert.All(outOfRange, s => Assert.Equal(0, s.Morale));
@@ -83,7 +73,7 @@ namespace NapalmMorning.Tests
         {
             TestGame game = GameHost.NewGame();
             MainGameScreen screen = game.MainGameScreen;
-            Soldier[] inRange = SoldiersInRange(game);
+            Soldier[] inRange = Scene.SoldiersInRange(game);
             Assert.True(inRange.Length > 1);
             Soldier executed = Scene.Select(game, inRange);
             Scene.ClearTrees(game, executed.position);

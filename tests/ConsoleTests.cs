@@ -52,7 +52,7 @@ namespace NapalmMorning.Tests
             Input.Key(game, "grave");
             Assert.False(game.Do(() => game.Console.open));
 
-            Soldier[] inRange = game.Do(() => screen.commissar.interactionRangeObjects.OfType<Soldier>().ToArray());
+            Soldier[] inRange = Scene.SoldiersInRange(game);
             Soldier executed = Scene.Select(game, inRange);
             Scene.ClearTrees(game, executed.position);
             int gibs = game.Do(() => screen.world.entityManager.entities.OfType<Gib>().Count());
@@ -71,7 +71,7 @@ namespace NapalmMorning.Tests
             Vector3 commissar = game.Do(() => screen.commissar.position);
             Assert.Equal(new[] { "> dance wildly", "Unknown command: dance" }, Type(game, "dance wildly"));
             Assert.False(MainGameScreen.showPickingDebug || DestructingEntity.ShowDebugVolumes || Soldier.LudicrousGibsMode);
-            Assert.Equal("MainGameScreen", game.Do(() => game.ScreenManager.TopScreen.name));
+            Assert.Equal("MainGameScreen", game.TopScreen);
             Assert.Equal(commissar, game.Do(() => screen.commissar.position));
         }
     }

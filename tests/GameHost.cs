@@ -77,6 +77,11 @@ namespace NapalmMorning.Tests
                 Do(() => 0);
         }
 
+        public string TopScreen
+        {
+            get { return Do(() => ScreenManager.TopScreen.name); }
+        }
+
         /// <summary>Where a world position shows in the window; on the game's thread.</summary>
         public Point ScreenOf(Vector3 position)
         {

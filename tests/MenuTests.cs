@@ -13,16 +13,11 @@ namespace NapalmMorning.Tests
     {
         static readonly Color Normal = new Color(150, 150, 150), Hover = new Color(200, 200, 120), Pressed = new Color(100, 100, 60);
 
-        static string TopScreen(TestGame game)
-        {
-            return game.Do(() => game.ScreenManager.TopScreen.name);
-        }
-
         [Fact]
         public void StartShowsTheMenuWithItsMusicAndButtonFrames()
         {
             TestGame game = GameHost.Menu();
-            Assert.Equal("MainMenuScreen", TopScreen(game));
+            Assert.Equal("MainMenuScreen", game.TopScreen);
             // The menu starts its music when it is made, as the game makes it on start.
             Cue music = game.Do(() =>
             {
@@ -44,7 +39,7 @@ namespace NapalmMorning.Tests
             Input.Move(game, 20, 20);
             Input.Xdotool("mouseup 1");
             game.Frames(2);
-            Assert.Equal("MainMenuScreen", TopScreen(game));
+            Assert.Equal("MainMenuScreen", game.TopScreen);
         }
 
         [Fact]
@@ -52,11 +47,11 @@ namespace NapalmMorning.Tests
         {
             TestGame game = GameHost.Menu();
             Input.Click(game, 640, 360);
-            Assert.Equal("CreditsScreen", TopScreen(game));
+            Assert.Equal("CreditsScreen", game.TopScreen);
             Assert.Equal(new Color(60, 60, 75), game.PixelAt(900, 300));
 
             Input.Click(game, 640, 520);
-            Assert.Equal("MainMenuScreen", TopScreen(game));
+            Assert.Equal("MainMenuScreen", game.TopScreen);
         }
 
         /// <summary>The program itself, started as a player starts it; the test's game waits meanwhile.</summary>

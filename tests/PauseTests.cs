@@ -9,18 +9,13 @@ namespace NapalmMorning.Tests
 {
     public class PauseTests
     {
-        static string TopScreen(TestGame game)
-        {
-            return game.Do(() => game.ScreenManager.TopScreen.name);
-        }
-
         [Fact]
         public void EscapePausesTheGameAndResumeGoesOn()
         {
             TestGame game = GameHost.NewGame();
             MainGameScreen screen = game.MainGameScreen;
             Input.Key(game, "Escape");
-            Assert.Equal("PauseMenu", TopScreen(game));
+            Assert.Equal("PauseMenu", game.TopScreen);
             Assert.False(screen.activeScreen);
 
             Vector3 start = game.Do(() => screen.commissar.position);
@@ -29,7 +24,7 @@ namespace NapalmMorning.Tests
             Assert.NotEqual(new Color(72, 128, 156), game.PixelAt(100, 600));
 
             Input.Click(game, 640, 296);
-            Assert.Equal("MainGameScreen", TopScreen(game));
+            Assert.Equal("MainGameScreen", game.TopScreen);
             Assert.True(screen.activeScreen);
             Input.Key(game, "w", 20);
             Assert.NotEqual(start, game.Do(() => screen.commissar.position));
@@ -45,7 +40,7 @@ namespace NapalmMorning.Tests
             Input.Key(game, "Escape");
 
             Input.Click(game, 640, 424);
-            Assert.Equal("MainMenuScreen", TopScreen(game));
+            Assert.Equal("MainMenuScreen", game.TopScreen);
             Assert.False(screen.activeScreen);
             Assert.True(File.Exists(save));
 

@@ -75,5 +75,10 @@ namespace NapalmMorning.Tests
             Input.Xdotool("keyup e");
             return entities;
         }
+    
+        public static Soldier[] SoldiersInRange(TestGame game)
+        {
+            return game.Do(() => game.MainGameScreen.commissar.interactionRangeObjects.OfType<Soldier>().ToArray());
+        }
     }
 }

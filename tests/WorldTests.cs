@@ -26,7 +26,7 @@ namespace NapalmMorning.Tests
             Stopwatch watch = Stopwatch.StartNew();
             Input.Click(game, 640, 264);
             MainGameScreen screen = game.MainGameScreen;
-            Assert.Equal("MainGameScreen", game.Do(() => game.ScreenManager.TopScreen.name));
+            Assert.Equal("MainGameScreen", game.TopScreen);
             Assert.True(game.Do(() => screen.world.GetGeneratorQueueLength()) > 0);
             Assert.Equal(Color.Black, game.PixelAt(640, 200));
 

@@ -159,7 +159,8 @@ namespace Carthage.World
         /// <summary>Queues the missing clusters around the camera, then updates the entities.</summary>
         public void Update(GameTime gameTime)
         {
-            foreach (Point coordinates in ClustersAround(CameraCluster, viewPortViewRadius).OrderBy(p => (p - CameraCluster).ToVector2().LengthSquared()))
+            Point centre = CameraCluster;
+            foreach (Point coordinates in ClustersAround(centre, viewPortViewRadius).OrderBy(p => (p - centre).ToVector2().LengthSquared()))
             {
                 if (clusters.ContainsKey(coordinates) || !queued.Add(coordinates))
                     continue;
