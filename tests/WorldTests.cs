@@ -46,8 +46,11 @@ namespace NapalmMorning.Tests
 
             var cells = game.Do(() => Enumerable.Range(0, 64).Select(i => screen.world.GetCellHigh(new Vector2(16320 + i * 8, 16320))).ToList());
             Assert.All(cells, c => Assert.True(c.cellComponents.ContainsKey("Ground")));
-            Assert.Equal("Dangerous", screen.music.Name);
-            Assert.True(game.Do(() => screen.music.IsPlaying));
+            // The game starts "Dangerous", and changes to "Sugar Plum" at once where the commissar
+            // stands on a cell destroyed past 0.65.
+            var music = game.Do(() => (name: screen.music.Name, joy: screen.commissar.Joy, playing: screen.music.IsPlaying));
+            Assert.Equal(music.joy > 0.65f ? "Sugar Plum" : "Dangerous", music.name);
+            Assert.True(music.playing);
             Assert.StartsWith("Destruction Caused: ", screen.ScoreText.text);
             Assert.NotEqual(new Color(72, 128, 156), game.PixelAt(640, 500));
         }
