@@ -94,9 +94,11 @@ namespace NapalmMorning.Tests
             Input.Xdotool("keyup Shift_L");
             Assert.Equal(new WorldObject[] { soldiers[1].soldier }, screen.selectedObjects);
 
-            Point commissar = game.Do(() => game.ScreenOf(screen.commissar.position + new Vector3(0, 0.9f, 0)));
-            Assert.Same(screen.commissar, game.Do(() => screen.world.GetWorldObject(commissar.X, commissar.Y)));
-            Input.Click(game, commissar.X, commissar.Y);
+            // The commissar and the floaties are not selectable; a click on one clears the selection.
+            Point unselectable = game.Do(() => screen.world.entityManager.entities.Where(e => e is Commissar || e is SoldierFloatie)
+                .Select(e => game.ScreenOf((e.absViewBox.Min + e.absViewBox.Max) / 2))
+                .First(p => p.X > 10 && p.X < 1270 && p.Y > 10 && p.Y < 710 && screen.world.GetWorldObject(p.X, p.Y) is Commissar or SoldierFloatie));
+            Input.Click(game, unselectable.X, unselectable.Y);
             Assert.Empty(screen.selectedObjects);
             game.Frames(2);
             Assert.Empty(game.Do(() => screen.world.entityManager.entities.OfType<SelectedObjectFloatie>().ToList()));
