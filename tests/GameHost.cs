@@ -167,7 +167,9 @@ namespace NapalmMorning.Tests
             // The camera eases from its starting distance to the farthest allowed.
             OrbitCamera camera = game.MainGameScreen.world.viewPort;
             game.WaitUntil(() => Math.Abs(camera.CurrentDistance - camera.maxDistance) < 0.01f, 10);
-            return game;
+            // The commissar and his soldiers start at random points of one square: a start that
+            // leaves fewer than three of them in his range is played again.
+            return Scene.SoldiersInRange(game).Length < 3 ? NewGame() : game;
         }
     }
 
