@@ -104,14 +104,17 @@ namespace NapalmMorning.Tests
             Assert.Empty(game.Do(() => screen.world.entityManager.entities.OfType<SelectedObjectFloatie>().ToList()));
 
             Input.Move(game, 20, 20);
+            // The box is (32, 32, 32) at an alpha of 32: it shows on a pixel with some light in it.
+            var (watched, clear) = new[] { new Point(1250, 690), new Point(1000, 550), new Point(700, 400), new Point(300, 150) }
+                .Select(p => (p, colour: game.PixelAt(p.X, p.Y))).First(t => Math.Max(t.colour.R, Math.Max(t.colour.G, t.colour.B)) >= 80);
             Input.Xdotool("mousedown 1");
             game.Frames(2);
             Input.Move(game, 1260, 700);
-            Color boxed = game.PixelAt(1250, 690);
+            Color boxed = game.PixelAt(watched.X, watched.Y);
             Input.Xdotool("mouseup 1");
             game.Frames(2);
-            Color clear = game.PixelAt(1250, 690);
-            Assert.True(boxed.R < clear.R && boxed.G < clear.G, "The drag shows its translucent box");
+            Assert.True(new[] { (boxed.R, clear.R), (boxed.G, clear.G), (boxed.B, clear.B) }.All(c => Math.Abs(c.Item1 - (4 + c.Item2 * 223 / 255f)) <= 3),
+                $"The drag shows its translucent box: {clear} became {boxed}");
             var inBox = game.Do(() => screen.world.GetWorldObjects(20, 20, 1260, 700).Where(o => o is EnemySoldier || o is CellComponentTree).ToList());
             Assert.NotEmpty(inBox);
             Assert.Equal(inBox.ToHashSet(), screen.selectedObjects.ToHashSet());

@@ -75,7 +75,7 @@ namespace NapalmMorning.Tests
             MainGameScreen screen = game.MainGameScreen;
             Soldier[] inRange = Scene.SoldiersInRange(game);
             Assert.True(inRange.Length > 1);
-            Soldier executed = Scene.Select(game, inRange);
+            Soldier executed = Scene.Select(game, Scene.Apart(game, inRange));
             Scene.ClearTrees(game, executed.position);
             int gibs = game.Do(() => screen.world.entityManager.entities.OfType<Gib>().Count());
 

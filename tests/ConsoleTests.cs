@@ -53,7 +53,7 @@ namespace NapalmMorning.Tests
             Assert.False(game.Do(() => game.Console.open));
 
             Soldier[] inRange = Scene.SoldiersInRange(game);
-            Soldier executed = Scene.Select(game, inRange);
+            Soldier executed = Scene.Select(game, Scene.Apart(game, inRange));
             Scene.ClearTrees(game, executed.position);
             int gibs = game.Do(() => screen.world.entityManager.entities.OfType<Gib>().Count());
             var entities = Scene.Execute(game, executed);

@@ -76,6 +76,16 @@ namespace NapalmMorning.Tests
             return entities;
         }
     
+        /// <summary>
+        /// The soldiers that stand two units or more from any other soldier or the commissar: a
+        /// gib that flies through another's collision box is taken in by it.
+        /// </summary>
+        public static Soldier[] Apart(TestGame game, Soldier[] soldiers)
+        {
+            var standing = game.Do(() => game.MainGameScreen.world.entityManager.entities.Where(e => e is Soldier || e is EnemySoldier || e is Commissar).ToList());
+            return soldiers.Where(s => standing.All(e => e == s || Vector2.Distance(new Vector2(e.position.X, e.position.Z), new Vector2(s.position.X, s.position.Z)) >= 2)).ToArray();
+        }
+
         public static Soldier[] SoldiersInRange(TestGame game)
         {
             return game.Do(() => game.MainGameScreen.commissar.interactionRangeObjects.OfType<Soldier>().ToArray());
