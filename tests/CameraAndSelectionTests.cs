@@ -79,7 +79,7 @@ namespace NapalmMorning.Tests
             // Soldiers that the ray through their chest picks, as the cursor would.
             var soldiers = game.Do(() => screen.world.entityManager.entities.OfType<Soldier>()
                 .Select(s => (soldier: s, at: game.ScreenOf(s.position + new Vector3(0, 0.9f, 0))))
-                .Where(t => t.at.X > 10 && t.at.X < 1270 && t.at.Y > 10 && t.at.Y < 710 && screen.world.GetWorldObject(t.at.X, t.at.Y) == t.soldier)
+                .Where(t => Scene.PickedAt(screen.world, t.at) == t.soldier)
                 .Take(2).ToList());
             Assert.Equal(2, soldiers.Count);
 
@@ -97,7 +97,7 @@ namespace NapalmMorning.Tests
             // The commissar and the floaties are not selectable; a click on one clears the selection.
             Point unselectable = game.Do(() => screen.world.entityManager.entities.Where(e => e is Commissar || e is SoldierFloatie)
                 .Select(e => game.ScreenOf((e.absViewBox.Min + e.absViewBox.Max) / 2))
-                .First(p => p.X > 10 && p.X < 1270 && p.Y > 10 && p.Y < 710 && screen.world.GetWorldObject(p.X, p.Y) is Commissar or SoldierFloatie));
+                .First(p => Scene.PickedAt(screen.world, p) is Commissar or SoldierFloatie));
             Input.Click(game, unselectable.X, unselectable.Y);
             Assert.Empty(screen.selectedObjects);
             game.Frames(2);

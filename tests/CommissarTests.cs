@@ -76,7 +76,6 @@ namespace NapalmMorning.Tests
             Soldier[] inRange = Scene.SoldiersInRange(game);
             Assert.True(inRange.Length > 1);
             Soldier executed = Scene.Select(game, Scene.Apart(game, inRange));
-            Scene.ClearTrees(game, executed.position);
             int gibs = game.Do(() => screen.world.entityManager.entities.OfType<Gib>().Count());
 
             var entities = Scene.Execute(game, executed);

@@ -54,7 +54,6 @@ namespace NapalmMorning.Tests
 
             Soldier[] inRange = Scene.SoldiersInRange(game);
             Soldier executed = Scene.Select(game, Scene.Apart(game, inRange));
-            Scene.ClearTrees(game, executed.position);
             int gibs = game.Do(() => screen.world.entityManager.entities.OfType<Gib>().Count());
             var entities = Scene.Execute(game, executed);
             Assert.True(entities.OfType<Gib>().Count() >= gibs + 32);

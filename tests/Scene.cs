@@ -43,24 +43,31 @@ namespace NapalmMorning.Tests
             });
         }
 
+        /// <summary>What the cursor picks at a point well inside the window, else null; on the game's thread.</summary>
+        public static WorldObject PickedAt(WorldPlanar world, Point at)
+        {
+            return at.X > 10 && at.X < 1270 && at.Y > 10 && at.Y < 710 ? world.GetWorldObject(at.X, at.Y) : null;
+        }
+
         /// <summary>Clicks the first of the objects that shows under the cursor at its middle.</summary>
         public static T Select<T>(TestGame game, params T[] objects) where T : WorldObject
         {
             WorldPlanar world = game.MainGameScreen.world;
             var target = game.Do(() => objects.Select(o => (o, at: game.ScreenOf((o.absViewBox.Min + o.absViewBox.Max) / 2)))
-                .First(t => t.at.X > 10 && t.at.X < 1270 && t.at.Y > 10 && t.at.Y < 710 && world.GetWorldObject(t.at.X, t.at.Y) == t.o));
+                .First(t => PickedAt(world, t.at) == t.o));
             Input.Click(game, target.at.X, target.at.Y);
             Assert.Contains(target.o, game.MainGameScreen.selectedObjects);
             return target.o;
         }
     
         /// <summary>
-        /// Holds E until the soldier is gone and answers the entities of that frame. Gibs fall for
-        /// under a second, and a slow frame here runs up to half a second of updates, so the key is
-        /// sent from the game's thread with the watch already on.
+        /// Clears the trees round the soldier, holds E until he is gone and answers the entities of
+        /// that frame. Gibs fall for under a second, and a slow frame here runs up to half a second
+        /// of updates, so the key is sent from the game's thread with the watch already on.
         /// </summary>
         public static List<Entity> Execute(TestGame game, Soldier soldier)
         {
+            ClearTrees(game, soldier.position);
             List<Entity> entities = null;
             bool pressed = false;
             game.WaitUntil(() =>
