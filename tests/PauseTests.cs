@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Carthage.World;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using NapalmMorning.Screens;
 using Xunit;
 
@@ -37,12 +38,17 @@ namespace NapalmMorning.Tests
             MainGameScreen screen = game.MainGameScreen;
             WorldPlanar world = screen.world;
             string save = Path.Combine(WorldLoader.worldSaveDirectory, "TestWorld.nbt");
+            Scene.Select(game, Scene.SoldiersInRange(game));
+            Cue music = screen.music;
             Input.Key(game, "Escape");
 
             Input.Click(game, 640, 424);
             Assert.Equal("MainMenuScreen", game.TopScreen);
             Assert.False(screen.activeScreen);
             Assert.True(File.Exists(save));
+            Assert.Empty(screen.selectedObjects);
+            Assert.Empty(screen.selectedObjectFloaties);
+            Assert.True(game.Do(() => music.IsStopped));
 
             WorldPlanar loaded = game.Do(() => new WorldPlanar(screen, "TestWorld"));
             game.Do(() => loaded.UnloadWorld(false));

@@ -267,6 +267,9 @@ namespace NapalmMorning.Screens
         /// </summary>
         public override void UnloadScreen()
         {
+            ClearSelectedObjects();
+            this.music.Stop(AudioStopOptions.AsAuthored);
+
             this.world.UnloadWorld(true);
             this.world.SaveWorld(true);
 
