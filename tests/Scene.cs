@@ -89,8 +89,11 @@ namespace NapalmMorning.Tests
         /// </summary>
         public static Soldier[] Apart(TestGame game, Soldier[] soldiers)
         {
-            var standing = game.Do(() => game.MainGameScreen.world.entityManager.entities.Where(e => e is Soldier || e is EnemySoldier || e is Commissar).ToList());
-            return soldiers.Where(s => standing.All(e => e == s || Vector2.Distance(new Vector2(e.position.X, e.position.Z), new Vector2(s.position.X, s.position.Z)) >= 2)).ToArray();
+            return game.Do(() =>
+            {
+                var standing = game.MainGameScreen.world.entityManager.entities.Where(e => e is Soldier || e is EnemySoldier || e is Commissar).ToList();
+                return soldiers.Where(s => standing.All(e => e == s || Vector2.Distance(new Vector2(e.position.X, e.position.Z), new Vector2(s.position.X, s.position.Z)) >= 2)).ToArray();
+            });
         }
 
         public static Soldier[] SoldiersInRange(TestGame game)
