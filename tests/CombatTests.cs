@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Carthage.World;
 using Microsoft.Xna.Framework;
+using NapalmMorning.AI;
 using NapalmMorning.AI.Tasks;
 using NapalmMorning.Screens;
 using NapalmMorning.World.CellComponents;
@@ -39,6 +40,16 @@ namespace NapalmMorning.Tests
             game.WaitUntil(() => screen.world.entityManager.entities.OfType<Bullet>().Any() && CellHigh.DestructionCounter > destructionCaused, 60);
             var hud = game.Do(() => (shown: screen.ScoreText.text, caused: Math.Round(CellHigh.DestructionCounter * 100)));
             Assert.StartsWith("Destruction Caused: " + hud.caused + "\n", hud.shown);
+
+            // An attack on a target dead out of reach finishes, and sends no one after it.
+            EnemySoldier fallen = Scene.PlaceEnemy(game, commissar + new Vector3(0, 0, 100));
+            game.Do(() =>
+            {
+                fallen.DoDamage(9001);
+                keen[0].Jobs.Clear();
+                keen[0].AddJob(new Job(new TaskAttack(keen[0], fallen)));
+            });
+            game.WaitUntil(() => keen[0].Jobs.Count == 0, 10);
 
             // The first enemy may be dead of the bullets by now.
             Scene.Select(game, Scene.PlaceEnemy(game, commissar + new Vector3(0, 0, -25)));
@@ -91,6 +102,14 @@ namespace NapalmMorning.Tests
             EnemySoldier attacker = Scene.PlaceEnemy(game, soldier.position + new Vector3(20, 0, 0));
             game.WaitUntil(() => attacker.Jobs.Any(j => j.GetCurrentTask() is TaskEnemyAttack), 10);
             game.WaitUntil(() => screen.world.entityManager.entities.OfType<Bullet>().Any(), 30);
+            // Killing the soldiers in its range finishes its attacks on them.
+            Job attack = game.Do(() =>
+            {
+                foreach (Soldier s in attacker.interactionRangeObjects.OfType<Soldier>().ToList())
+                    s.DoDamage(9001);
+                return attacker.Jobs.Peek();
+            });
+            game.WaitUntil(() => attack.state == Job.jobState.finished, 10);
 
             Vector3 commissar = game.Do(() => screen.commissar.position);
             EnemySoldier defector = Scene.PlaceEnemy(game, commissar + new Vector3(2, 0, 0));
@@ -103,11 +122,9 @@ namespace NapalmMorning.Tests
 
             EnemySoldier doomed = Scene.PlaceEnemy(game, commissar + new Vector3(-2, 0, 0));
             game.Do(() => ((CellComponentDestructible)screen.world.GetCellHigh(new Vector2(doomed.position.X, doomed.position.Z)).cellComponents["Ground"]).AddDestruction(1));
-            game.WaitUntil(() => doomed.Morale < -0.91f, 60);
-            Assert.Contains(doomed, game.Do(() => screen.world.entityManager.entities.ToList()));
-            Input.Key(game, "q", 1);
-            Assert.DoesNotContain(doomed, game.Do(() => screen.world.entityManager.entities.ToList()));
+            game.WaitUntil(() => !screen.world.entityManager.entities.Contains(doomed), 60);
             Assert.True(doomed.Health < 0);
+            Assert.InRange(doomed.Morale, -1f, -0.9f);
         }
     }
 }

@@ -31,11 +31,12 @@ namespace NapalmMorning.AI.Tasks
 
         public override void ProcessTask()
         {
-            // Marking the task finished does not stop this call, which still aims or paths below.
+            // A dead or destroyed target finishes the task, with no more aiming or pathing.
             if (this.target is Soldier && ((Soldier)this.target).Health < 0) this.state = taskState.finished;
             if (this.target is EnemySoldier && ((EnemySoldier)this.target).Health < 0) this.state = taskState.finished;
             if (this.target is Commissar && ((Commissar)this.target).Health < 0) this.state = taskState.finished;
             if (this.target is CellComponentDestructible && ((CellComponentDestructible)this.target).cell.Destruction == 1f) this.state = taskState.finished;
+            if (this.state == taskState.finished) return;
 
             Vector3 targetPosition = Vector3.Zero;
             // Cell components use an absolute position, while other objects use position.

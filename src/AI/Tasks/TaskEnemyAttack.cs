@@ -29,6 +29,13 @@ namespace NapalmMorning.AI.Tasks
 
         public override void ProcessTask()
         {
+            // A dead target finishes the task, with no more shooting or pathing.
+            if (target is Soldier && (target as Soldier).Health < 0)
+            {
+                state = Task.taskState.finished;
+                return;
+            }
+
             Vector3 targetPos = Vector3.Zero;
 
             // For a CellComponent the code aims at absPosition rather than position.
