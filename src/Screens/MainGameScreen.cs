@@ -531,11 +531,10 @@ namespace NapalmMorning.Screens
                             {
                                 Soldier s = (Soldier)o;
 
-                                // The offset builds up on each soldier, so the targets drift
-                                // further from the click the more soldiers there are. Next(-8, 8)
-                                // gives values from -8 to 7.
-                                worldPos += new Vector3(r.Next(-8, 8), 0, r.Next(-8, 8));
-                                Carthage.Pathfinding.Path p = this.world.pathfinder.FindPath(new Vector2(s.position.X, s.position.Z), new Vector2(worldPos.X, worldPos.Z));
+                                // Each soldier's target is the click moved by its own offset.
+                                // Next(-8, 8) gives values from -8 to 7.
+                                Vector3 target = worldPos + new Vector3(r.Next(-8, 8), 0, r.Next(-8, 8));
+                                Carthage.Pathfinding.Path p = this.world.pathfinder.FindPath(new Vector2(s.position.X, s.position.Z), new Vector2(target.X, target.Z));
                                 // Soldiers with no path are skipped without notice.
                                 if (p != null && p != Carthage.Pathfinding.Path.NoValidPath)
                                 {

@@ -72,18 +72,20 @@ namespace NapalmMorning.World.Entities
 
                 Vector3 tVert1 = new Vector3(0, -1, 0);
 
-                verts[i + 1] = new VertexPositionNormalColor(Vector3.Transform(tVert1, Quaternion.CreateFromAxisAngle(Vector3.UnitZ, angle)),
+                // The star goes round clockwise, the way its index rows are wound to face the
+                // camera.
+                verts[i + 1] = new VertexPositionNormalColor(Vector3.Transform(tVert1, Quaternion.CreateFromAxisAngle(Vector3.UnitZ, -angle)),
                                                               Vector3.Backward, Color.DarkRed);
 
                 Vector3 tVert2 = new Vector3(0, 0.5f, 0.125f);
 
-                // Turning the inner ring by an extra half turn puts each inner corner between two
-                // outer points.
-                verts[i + 6] = new VertexPositionNormalColor(Vector3.Transform(tVert2, Quaternion.CreateFromAxisAngle(Vector3.UnitZ, angle + (float)Math.PI)),
+                // Pointing opposite tVert1 turns the inner ring two and a half steps of 72 degrees,
+                // so each inner corner lies between two outer points.
+                verts[i + 6] = new VertexPositionNormalColor(Vector3.Transform(tVert2, Quaternion.CreateFromAxisAngle(Vector3.UnitZ, -angle)),
                                                               Vector3.Backward, Color.DarkRed);
-                // Uses the same corners as the inner ring, so the health pentagon fills the middle
-                // of the star.
-                sVerts[i + 1] = new VertexPositionNormalColor(Vector3.Transform(tVert2, Quaternion.CreateFromAxisAngle(Vector3.UnitZ, angle + (float)Math.PI)),
+                // Uses the same corners as the inner ring, anticlockwise for the fan's winding, so
+                // the health pentagon fills the middle of the star.
+                sVerts[i + 1] = new VertexPositionNormalColor(Vector3.Transform(tVert2, Quaternion.CreateFromAxisAngle(Vector3.UnitZ, angle)),
                                                               Vector3.Backward, Color.Green);
             }
         }
