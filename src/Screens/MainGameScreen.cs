@@ -220,7 +220,7 @@ namespace NapalmMorning.Screens
 
                 // Height comes from sampling the terrain noise directly, scaled the same way the
                 // ground generator scales it. X and Z are world coordinates.
-                Soldier enemy = new Soldier(this.world, new Vector3(selectedCenterWorldPos.X, (float)world.generator.GetValue(selectedCenterWorldPos.X, selectedCenterWorldPos.Y, 0) * ComponentGeneratorGround.heightMult, (float)selectedCenterWorldPos.Y), new Vector3(0, (float)r.NextDouble() * (float)MathHelper.TwoPi, 0));
+                Soldier enemy = new Soldier(this.world, new Vector3(selectedCenterWorldPos.X, world.generator.GetValue(selectedCenterWorldPos.X, selectedCenterWorldPos.Y, 0) * ComponentGeneratorGround.heightMult, selectedCenterWorldPos.Y), new Vector3(0, (float)r.NextDouble() * MathHelper.TwoPi, 0));
 
                 this.world.entityManager.Add(enemy);
             }
@@ -246,7 +246,7 @@ namespace NapalmMorning.Screens
 
                     } while (world.GetCellHigh(enemySpawnPosition).cellComponents.ContainsKey("Water"));
                 
-                    EnemySoldier enemy = new EnemySoldier(this.world, new Vector3(enemySpawnPosition.X, (float)world.generator.GetValue(enemySpawnPosition.X, enemySpawnPosition.Y, 0) * ComponentGeneratorGround.heightMult, (float)enemySpawnPosition.Y), new Vector3(0, (float)r.NextDouble() * (float)MathHelper.TwoPi, 0));
+                    EnemySoldier enemy = new EnemySoldier(this.world, new Vector3(enemySpawnPosition.X, world.generator.GetValue(enemySpawnPosition.X, enemySpawnPosition.Y, 0) * ComponentGeneratorGround.heightMult, enemySpawnPosition.Y), new Vector3(0, (float)r.NextDouble() * MathHelper.TwoPi, 0));
                     
                     this.world.entityManager.Add(enemy);
                 }
@@ -258,7 +258,7 @@ namespace NapalmMorning.Screens
 
             } while (world.GetCellHigh(selectedCenterWorldPos).cellComponents.ContainsKey("Water"));
             
-            this.commissar = new Commissar(this.world, new Vector3(selectedCenterWorldPos.X, (float)world.generator.GetValue(selectedCenterWorldPos.X, selectedCenterWorldPos.Y, 0) * ComponentGeneratorGround.heightMult, (float)selectedCenterWorldPos.Y), new Vector3(0, (float)r.NextDouble() * (float)MathHelper.TwoPi, 0));
+            this.commissar = new Commissar(this.world, new Vector3(selectedCenterWorldPos.X, world.generator.GetValue(selectedCenterWorldPos.X, selectedCenterWorldPos.Y, 0) * ComponentGeneratorGround.heightMult, selectedCenterWorldPos.Y), new Vector3(0, (float)r.NextDouble() * MathHelper.TwoPi, 0));
             this.world.entityManager.Add(commissar);
         }
 
@@ -423,8 +423,8 @@ namespace NapalmMorning.Screens
                         RemoveSelectedObject(toRemove);
                         // The damage is far above any plausible health, so the soldier dies.
                         toRemove.DoDamage(9001);
-                        ((MainGameScreen)world.screen).soundBank.PlayCue("Gunshot");
-                        ((MainGameScreen)world.screen).soundBank.PlayCue("Death");
+                        soundBank.PlayCue("Gunshot");
+                        soundBank.PlayCue("Death");
                     
                         foreach (var o in commissar.interactionRangeObjects)
                         {
@@ -582,7 +582,7 @@ namespace NapalmMorning.Screens
                 float d = (ms.ScrollWheelValue - lms.ScrollWheelValue) * -0.25f;
                 camera.AddDistance(d);
                 // The camera target follows the terrain height under it.
-                camera.SetY((float)world.generator.GetValue(camera.CurrentLocation.Position.X, camera.CurrentLocation.Position.Z, 0) * ComponentGeneratorGround.heightMult);
+                camera.SetY(world.generator.GetValue(camera.CurrentLocation.Position.X, camera.CurrentLocation.Position.Z, 0) * ComponentGeneratorGround.heightMult);
                 
                 if (commissar.Joy > 0.65f)
                 {

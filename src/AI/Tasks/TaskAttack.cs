@@ -65,12 +65,9 @@ namespace NapalmMorning.AI.Tasks
                 // process.
                 if (path.PathLength > 0)
                 {
-                    Task[] tmpTasks = new Task[2];
-                    tmpTasks[0] = new TaskMove(path.Nodes, soldier);
-                    tmpTasks[1] = new TaskAttack(soldier, target);
                     // Replaces all queued jobs with: move along the path, then attack again.
                     soldier.Jobs.Clear();
-                    soldier.Jobs.Enqueue(new Job(tmpTasks));
+                    soldier.Jobs.Enqueue(new Job(new TaskMove(path.Nodes, soldier), new TaskAttack(soldier, target)));
                 }
             }
         }

@@ -38,13 +38,13 @@ namespace NapalmMorning.World.CellComponents
         {
             // In high-res mode the step is half the cell width, giving a 3x3 vertex grid.
             // Otherwise the grid is 2x2 at the corners.
-            float num = highRes ? (float)cell.bounds.width / 2 : (float)cell.bounds.width;
+            float num = highRes ? cell.bounds.width / 2 : cell.bounds.width;
             int l = 0;
             // The outer loop walks Z rows and the inner loop walks X columns, so index l = row*3 +
             // column. The index lists below rely on this order.
-            for (float f = 0.0f; f <= (float)cell.bounds.width; f += num)
+            for (float f = 0.0f; f <= cell.bounds.width; f += num)
             {
-                for (float g = 0.0f; g <= (float)cell.bounds.width; g += num)
+                for (float g = 0.0f; g <= cell.bounds.width; g += num)
                 {
                     // Each vertexVals row holds, in order: height, then normal X, Y and Z, then
                     // the colour-map row coordinate (CY).

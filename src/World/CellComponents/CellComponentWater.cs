@@ -32,7 +32,7 @@ namespace NapalmMorning.World.CellComponents
             :base("Water")
         {
             // The collision box covers the full cell footprint from zero up to the water level.
-            this.collisionBox = new BoundingBox(Vector3.Zero, new Vector3((float)CellLow.cellWidth, waterLevel, (float)CellLow.cellWidth));
+            this.collisionBox = new BoundingBox(Vector3.Zero, new Vector3(CellLow.cellWidth, waterLevel, CellLow.cellWidth));
             this.passable = false;
         }
 
@@ -75,7 +75,7 @@ namespace NapalmMorning.World.CellComponents
             this.passable = tag.Get<TagByte>("shallow").Value > 0;
 
             Vector3 minBounds = new Vector3(0, 0, 0);
-            Vector3 maxBounds = new Vector3((float)CellLow.cellWidth, CellComponentWater.waterLevel, (float)CellLow.cellWidth);
+            Vector3 maxBounds = new Vector3(CellLow.cellWidth, CellComponentWater.waterLevel, CellLow.cellWidth);
             this.viewable = true;
             this.viewBox = new BoundingBox(minBounds, maxBounds);
             this.collisions = true;

@@ -24,10 +24,10 @@ namespace NapalmMorning.World.CellComponents
 
             // Layer 0 of the generator is the ground height, scaled by heightMult in the same way
             // the ground generator uses it.
-            float topLeft = (float)generator.GetValue(bounds.left, bounds.top, 0);
-            float topRight = (float)generator.GetValue(bounds.right, bounds.top, 0);
-            float bottomLeft = (float)generator.GetValue(bounds.left, bounds.bottom, 0);
-            float bottomRight = (float)generator.GetValue(bounds.right, bounds.bottom, 0);
+            float topLeft = generator.GetValue(bounds.left, bounds.top, 0);
+            float topRight = generator.GetValue(bounds.right, bounds.top, 0);
+            float bottomLeft = generator.GetValue(bounds.left, bounds.bottom, 0);
+            float bottomRight = generator.GetValue(bounds.right, bounds.bottom, 0);
             float minLeft = MathHelper.Min(topLeft, topRight);
             float minRight = MathHelper.Min(bottomLeft, bottomRight);
             float maxLeft = MathHelper.Max(topLeft, topRight);
@@ -38,7 +38,7 @@ namespace NapalmMorning.World.CellComponents
                 // shoreline crosses it.
                 componentTag.Set(new TagByte("shallow", (byte)(MathHelper.Max(maxLeft, maxRight) * ComponentGeneratorGround.heightMult > CellComponentWater.waterLevel ? 1 : 0)));
                 // Layer 24 is sampled at the top-left corner and stored as "D".
-                componentTag.Set(new TagFloat("D", (float)generator.GetValue(bounds.left, bounds.top, 24)));
+                componentTag.Set(new TagFloat("D", generator.GetValue(bounds.left, bounds.top, 24)));
                 return true;
             }
             // Returning false adds no water to a cell that lies fully above the water level.

@@ -76,7 +76,7 @@ namespace NapalmMorning.World.Entities
                 keyboardMovement.Normalize();
                 // The input is rotated about the vertical by 90° minus the camera yaw, so W moves
                 // away from the camera.
-                this.velocity = Vector3.Transform(keyboardMovement * 5.0f, Quaternion.CreateFromAxisAngle(Vector3.Up, ((float)Math.PI / 2.0f) - world.viewPort.Location.Yaw));
+                this.velocity = Vector3.Transform(keyboardMovement * 5.0f, Quaternion.CreateFromAxisAngle(Vector3.Up, MathHelper.PiOver2 - world.viewPort.Location.Yaw));
             }
             else
             {
@@ -86,7 +86,7 @@ namespace NapalmMorning.World.Entities
             // Velocity is set before the base update so it takes effect this frame. The terrain
             // snap follows so it overrides any vertical movement.
             base.Update(gameTime);
-            this.position.Y = (float)this.world.generator.GetValue(this.position.X, this.position.Z, 0) * ComponentGeneratorGround.heightMult;
+            this.position.Y = this.world.generator.GetValue(this.position.X, this.position.Z, 0) * ComponentGeneratorGround.heightMult;
             Vector3 cameraDisplacement = this.world.viewPort.GetLensPosition() - this.position;
             this.rotation.Y = (float)Math.Atan2(cameraDisplacement.X, cameraDisplacement.Z);
             this.lkbs = kbs;

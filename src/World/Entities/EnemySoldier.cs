@@ -178,7 +178,7 @@ namespace NapalmMorning.World.Entities
 
             // Keeps the soldier on the terrain surface, using the same height scaling as ground
             // generation.
-            position.Y = (float)world.generator.GetValue(position.X, position.Z, 0) * ComponentGeneratorGround.heightMult;
+            position.Y = world.generator.GetValue(position.X, position.Z, 0) * ComponentGeneratorGround.heightMult;
 
             Vector3 faceDir = world.viewPort.GetLensPosition() - position;
             // Atan2 of X over Z gives the yaw that turns the +Z facing quad toward the camera.

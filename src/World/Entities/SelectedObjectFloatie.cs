@@ -58,7 +58,7 @@ namespace NapalmMorning.World.Entities
             Vector3 lPos = this.world.viewPort.GetLensPosition();
             Vector3 difPos = lPos - this.position;
             // Yaw toward the camera lens position so the flat triangles face the viewer.
-            float angle = (float)Math.Atan2((double)difPos.X, (double)difPos.Z);
+            float angle = (float)Math.Atan2(difPos.X, difPos.Z);
             this.rotation.Y = angle;
 
             if (this.obj is EnemySoldier)

@@ -174,7 +174,7 @@ namespace NapalmMorning.World.Entities
 
             // The soldier is snapped to the terrain height every frame, so any vertical velocity
             // is overridden.
-            this.position.Y = (float)this.world.generator.GetValue(this.position.X, this.position.Z, 0) * ComponentGeneratorGround.heightMult;
+            this.position.Y = this.world.generator.GetValue(this.position.X, this.position.Z, 0) * ComponentGeneratorGround.heightMult;
 
             Vector3 cameraDisplacement = this.world.viewPort.GetLensPosition() - this.position;
             // The quad's normal is +Z. This yaw turns it to face the camera.

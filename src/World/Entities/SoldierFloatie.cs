@@ -68,7 +68,7 @@ namespace NapalmMorning.World.Entities
             for (int i = 0; i < 5; ++i)
             {
                 // Steps of 72 degrees around Z for the five points.
-                float angle = (float)Math.PI * 2f * ((float)i / 5f);
+                float angle = MathHelper.TwoPi * (i / 5f);
 
                 Vector3 tVert1 = new Vector3(0, -1, 0);
 
