@@ -220,9 +220,9 @@ namespace NapalmMorning.Screens
 
                 // Height comes from sampling the terrain noise directly, scaled the same way the
                 // ground generator scales it. X and Z are world coordinates.
-                Soldier enemy = new Soldier(this.world, new Vector3(selectedCenterWorldPos.X, world.generator.GetValue(selectedCenterWorldPos.X, selectedCenterWorldPos.Y, 0) * ComponentGeneratorGround.heightMult, selectedCenterWorldPos.Y), new Vector3(0, (float)r.NextDouble() * MathHelper.TwoPi, 0));
+                Soldier soldier = new Soldier(this.world, new Vector3(selectedCenterWorldPos.X, world.generator.GetValue(selectedCenterWorldPos.X, selectedCenterWorldPos.Y, 0) * ComponentGeneratorGround.heightMult, selectedCenterWorldPos.Y), new Vector3(0, (float)r.NextDouble() * MathHelper.TwoPi, 0));
 
-                this.world.entityManager.Add(enemy);
+                this.world.entityManager.Add(soldier);
             }
 
 
@@ -235,9 +235,9 @@ namespace NapalmMorning.Screens
                 } while (world.GetCellHigh(selectedCenterWorldPos).cellComponents.ContainsKey("Water"));
 
                 // Random.Next has an exclusive upper bound, so each group has 3 to 7 soldiers.
-                int b = r.Next(3, 8);
+                int groupSize = r.Next(3, 8);
 
-                for (int j = 0; j < b; j++)
+                for (int j = 0; j < groupSize; j++)
                 {
                     Vector2 enemySpawnPosition = Vector2.Zero;
                     do
@@ -340,14 +340,12 @@ namespace NapalmMorning.Screens
                     }
                     else
                     {
-                        // The last two arguments are the max corner, not a size, despite the names
-                        // width and height.
                         int fromX = Math.Min(mouseSelectionPoint1.X, mouseSelectionPoint2.X);
                         int fromY = Math.Min(mouseSelectionPoint1.Y, mouseSelectionPoint2.Y);
-                        int width = Math.Max(mouseSelectionPoint1.X, mouseSelectionPoint2.X);
-                        int height = Math.Max(mouseSelectionPoint1.Y,  mouseSelectionPoint2.Y);
+                        int toX = Math.Max(mouseSelectionPoint1.X, mouseSelectionPoint2.X);
+                        int toY = Math.Max(mouseSelectionPoint1.Y,  mouseSelectionPoint2.Y);
 
-                        var selectedObjectsList = world.GetWorldObjects(fromX, fromY, width, height);
+                        var selectedObjectsList = world.GetWorldObjects(fromX, fromY, toX, toY);
 
                         if (Keyboard.GetState().IsKeyDown(Keys.LeftShift))
                         {
@@ -431,8 +429,8 @@ namespace NapalmMorning.Screens
                             if (o is Soldier)
                             {
                                 Soldier s = (Soldier)o;
-                                // Every soldier still in range gets a morale boost. The extra
-                                // false argument is passed as the code shows.
+                                // Every soldier still in range loses 0.25 morale. R and F are
+                                // obeyed past 0.5 either way, so fear serves as keenness does.
                                 s.AddMorale(0.25f, false);
                             }
                         }
@@ -555,15 +553,15 @@ namespace NapalmMorning.Screens
                 }
                 else
                 {
-                    int edgeThreashold = 4;
+                    int edgeThreshold = 4;
                     Vector3 pan = Vector3.Zero;
                     
                     // Screen edges pan the camera: the top and bottom move along X, the left and
                     // right along Z, before the yaw rotation turns this into world directions.
-                    if (ms.Y < edgeThreashold) pan.X -= 1;
-                    if (ms.X < edgeThreashold) pan.Z += 1;
-                    if (ms.Y > BasicDrawing.screenSize.Y - edgeThreashold) pan.X += 1;
-                    if (ms.X > BasicDrawing.screenSize.X - edgeThreashold) pan.Z -= 1;
+                    if (ms.Y < edgeThreshold) pan.X -= 1;
+                    if (ms.X < edgeThreshold) pan.Z += 1;
+                    if (ms.Y > BasicDrawing.screenSize.Y - edgeThreshold) pan.X += 1;
+                    if (ms.X > BasicDrawing.screenSize.X - edgeThreshold) pan.Z -= 1;
                     
                     if (pan.LengthSquared() > 0)
                     {

@@ -38,13 +38,13 @@ namespace NapalmMorning.World.CellComponents
         {
             // In high-res mode the step is half the cell width, giving a 3x3 vertex grid.
             // Otherwise the grid is 2x2 at the corners.
-            float num = highRes ? cell.bounds.width / 2 : cell.bounds.width;
+            float step = highRes ? cell.bounds.width / 2 : cell.bounds.width;
             int l = 0;
             // The outer loop walks Z rows and the inner loop walks X columns, so index l = row*3 +
             // column. The index lists below rely on this order.
-            for (float f = 0.0f; f <= cell.bounds.width; f += num)
+            for (float f = 0.0f; f <= cell.bounds.width; f += step)
             {
-                for (float g = 0.0f; g <= cell.bounds.width; g += num)
+                for (float g = 0.0f; g <= cell.bounds.width; g += step)
                 {
                     // Each vertexVals row holds, in order: height, then normal X, Y and Z, then
                     // the colour-map row coordinate (CY).
@@ -100,20 +100,20 @@ namespace NapalmMorning.World.CellComponents
                 vertexVals[i,4] = vertexTag.Get<TagFloat>("CY").Value;
             }
 
-            Vector3 maxPos = new Vector3(0.0f);
-            Vector3 minPos = new Vector3(CellLow.cellWidth, 0.0f, CellLow.cellWidth);
+            Vector3 minPos = new Vector3(0.0f);
+            Vector3 maxPos = new Vector3(CellLow.cellWidth, 0.0f, CellLow.cellWidth);
             for (int i = 0; i < (highRes ? 9 : 4); i++)
             {
-                while (vertexVals[i, 0] > minPos.Y)
+                if (vertexVals[i, 0] > maxPos.Y)
                 {
-                    minPos.Y = vertexVals[i, 0];
+                    maxPos.Y = vertexVals[i, 0];
                 }
             }
 
             viewable = true;
-            this.viewBox = new BoundingBox(maxPos, minPos);
+            this.viewBox = new BoundingBox(minPos, maxPos);
             this.collisions = false;
-            this.collisionBox = new BoundingBox(maxPos, minPos);
+            this.collisionBox = new BoundingBox(minPos, maxPos);
         }
     }
 }

@@ -109,23 +109,23 @@ namespace NapalmMorning.World.CellComponents
 
             // Boxes cover a 20-unit radius footprint and are 10 units tall, times the scale; at
             // scale 1.5 that is a radius of 30 and a height of 15.
-            float size = 20.0f*sizeScalar;
-            float size2 = 10.0f * sizeScalar;
+            float radius = 20.0f*sizeScalar;
+            float height = 10.0f * sizeScalar;
             // The four rotated axis points give an axis-aligned box around the rotated footprint.
-            Vector3 p1 = Vector3.Transform(new Vector3(0, 0, -size), Matrix.CreateRotationY(rotation.Y));
-            Vector3 p2 = Vector3.Transform(new Vector3(size, 0, 0), Matrix.CreateRotationY(rotation.Y));
-            Vector3 p3 = Vector3.Transform(new Vector3(0, 0, size), Matrix.CreateRotationY(rotation.Y));
-            Vector3 p4 = Vector3.Transform(new Vector3(-size, 0, 0), Matrix.CreateRotationY(rotation.Y));
+            Vector3 p1 = Vector3.Transform(new Vector3(0, 0, -radius), Matrix.CreateRotationY(rotation.Y));
+            Vector3 p2 = Vector3.Transform(new Vector3(radius, 0, 0), Matrix.CreateRotationY(rotation.Y));
+            Vector3 p3 = Vector3.Transform(new Vector3(0, 0, radius), Matrix.CreateRotationY(rotation.Y));
+            Vector3 p4 = Vector3.Transform(new Vector3(-radius, 0, 0), Matrix.CreateRotationY(rotation.Y));
             float minX = Math.Min(Math.Min(p1.X, p2.X), Math.Min(p3.X, p4.X));
             float minZ = Math.Min(Math.Min(p1.Z, p2.Z), Math.Min(p3.Z, p4.Z));
             float maxX = Math.Max(Math.Max(p1.X, p2.X), Math.Max(p3.X, p4.X));
             float maxZ = Math.Max(Math.Max(p1.Z, p2.Z), Math.Max(p3.Z, p4.Z));
 
             viewable = true;
-            viewBox = new BoundingBox(new Vector3(minX, 0, minZ), new Vector3(maxX, size2, maxZ));
+            viewBox = new BoundingBox(new Vector3(minX, 0, minZ), new Vector3(maxX, height, maxZ));
 
             collisions = true;
-            collisionBox = new BoundingBox(new Vector3(minX, 0, minZ), new Vector3(maxX, size2, maxZ));
+            collisionBox = new BoundingBox(new Vector3(minX, 0, minZ), new Vector3(maxX, height, maxZ));
             
             // Reloading resets the tree to the undamaged model whatever its earlier state.
             destructionLevel = 0;

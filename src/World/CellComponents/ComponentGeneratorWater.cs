@@ -28,15 +28,15 @@ namespace NapalmMorning.World.CellComponents
             float topRight = generator.GetValue(bounds.right, bounds.top, 0);
             float bottomLeft = generator.GetValue(bounds.left, bounds.bottom, 0);
             float bottomRight = generator.GetValue(bounds.right, bounds.bottom, 0);
-            float minLeft = MathHelper.Min(topLeft, topRight);
-            float minRight = MathHelper.Min(bottomLeft, bottomRight);
-            float maxLeft = MathHelper.Max(topLeft, topRight);
-            float maxRight = MathHelper.Max(bottomLeft, bottomRight);
-            if (CellComponentWater.waterLevel > MathHelper.Min(minLeft, minRight) * ComponentGeneratorGround.heightMult)
+            float minTop = MathHelper.Min(topLeft, topRight);
+            float minBottom = MathHelper.Min(bottomLeft, bottomRight);
+            float maxTop = MathHelper.Max(topLeft, topRight);
+            float maxBottom = MathHelper.Max(bottomLeft, bottomRight);
+            if (CellComponentWater.waterLevel > MathHelper.Min(minTop, minBottom) * ComponentGeneratorGround.heightMult)
             {
                 // Shallow marks a cell whose highest corner stays above water, meaning the
                 // shoreline crosses it.
-                componentTag.Set(new TagByte("shallow", (byte)(MathHelper.Max(maxLeft, maxRight) * ComponentGeneratorGround.heightMult > CellComponentWater.waterLevel ? 1 : 0)));
+                componentTag.Set(new TagByte("shallow", (byte)(MathHelper.Max(maxTop, maxBottom) * ComponentGeneratorGround.heightMult > CellComponentWater.waterLevel ? 1 : 0)));
                 // Layer 24 is sampled at the top-left corner and stored as "D".
                 componentTag.Set(new TagFloat("D", generator.GetValue(bounds.left, bounds.top, 24)));
                 return true;

@@ -121,9 +121,9 @@ namespace NapalmMorning.World.Entities
 		{
 			if (ShowDebugVolumes)
 			{
-				// These are line-list pairs, not a strip: 24 indices make the 12 edges of a box
-				// whose corners are indexed 0-3 on the bottom face and 4-7 on the top.
-				short[ ] triangleStripIndices =
+				// 24 indices make the 12 edges of a box whose corners are indexed 0-3 on the bottom
+				// face and 4-7 on the top.
+				short[ ] boxEdgeIndices =
 				{
 					0, 1, 0, 2, 1, 3, 2, 3,
 					0, 4, 1, 5, 2, 6, 3, 7,
@@ -158,7 +158,7 @@ namespace NapalmMorning.World.Entities
 					foreach (EffectPass pass in effect.CurrentTechnique.Passes)
 					{
 						pass.Apply();
-						world.screen.carthage.Device.DrawUserIndexedPrimitives(PrimitiveType.LineList, boundingVerts, 0, 8, triangleStripIndices, 0, 12, VertexPositionNormalColor.VertexDeclaration);
+						world.screen.carthage.Device.DrawUserIndexedPrimitives(PrimitiveType.LineList, boundingVerts, 0, 8, boxEdgeIndices, 0, 12, VertexPositionNormalColor.VertexDeclaration);
 					}
 				}
 
@@ -186,7 +186,7 @@ namespace NapalmMorning.World.Entities
 					foreach (EffectPass pass in effect.CurrentTechnique.Passes)
 					{
 						pass.Apply();
-						world.screen.carthage.Device.DrawUserIndexedPrimitives(PrimitiveType.LineList, boundingVerts, 0, 8, triangleStripIndices, 0, 12, VertexPositionNormalColor.VertexDeclaration);
+						world.screen.carthage.Device.DrawUserIndexedPrimitives(PrimitiveType.LineList, boundingVerts, 0, 8, boxEdgeIndices, 0, 12, VertexPositionNormalColor.VertexDeclaration);
 					}
 				}
 
