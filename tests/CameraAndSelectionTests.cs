@@ -115,11 +115,9 @@ namespace NapalmMorning.Tests
             game.Frames(2);
             Assert.True(new[] { (boxed.R, clear.R), (boxed.G, clear.G), (boxed.B, clear.B) }.All(c => Math.Abs(c.Item1 - (4 + c.Item2 * 223 / 255f)) <= 3),
                 $"The drag shows its translucent box: {clear} became {boxed}");
-            // An enemy may die of its morale after the drag: it stays selected, gone from the world.
-            var (inBox, selected) = game.Do(() => (screen.world.GetWorldObjects(20, 20, 1260, 700).Where(o => o is EnemySoldier || o is CellComponentTree).ToHashSet(),
-                screen.selectedObjects.Where(o => !(o is EnemySoldier e) || e.Health >= 0).ToHashSet()));
+            var inBox = game.Do(() => screen.world.GetWorldObjects(20, 20, 1260, 700).Where(o => o is EnemySoldier || o is CellComponentTree).ToList());
             Assert.NotEmpty(inBox);
-            Assert.Equal(inBox, selected);
+            Assert.Equal(inBox.ToHashSet(), screen.selectedObjects.ToHashSet());
         }
 
         /// <summary>The ground's box reaches its highest vertex, so a click lands on the cell under the cursor.</summary>

@@ -122,9 +122,11 @@ namespace NapalmMorning.Tests
 
             EnemySoldier doomed = Scene.PlaceEnemy(game, commissar + new Vector3(-2, 0, 0));
             game.Do(() => ((CellComponentDestructible)screen.world.GetCellHigh(new Vector2(doomed.position.X, doomed.position.Z)).cellComponents["Ground"]).AddDestruction(1));
-            game.WaitUntil(() => !screen.world.entityManager.entities.Contains(doomed), 60);
+            game.WaitUntil(() => doomed.Morale < -0.91f, 60);
+            Assert.Contains(doomed, game.Do(() => screen.world.entityManager.entities.ToList()));
+            Input.Key(game, "q", 1);
+            Assert.DoesNotContain(doomed, game.Do(() => screen.world.entityManager.entities.ToList()));
             Assert.True(doomed.Health < 0);
-            Assert.InRange(doomed.Morale, -1f, -0.9f);
         }
     }
 }

@@ -17,14 +17,11 @@ namespace NapalmMorning.Tests
             return new Vector3(x, world.generator.GetValue(x, z, 0) * ComponentGeneratorGround.heightMult, z);
         }
 
-        /// <summary>Places an enemy on a cell made whole, where its morale holds while a test runs.</summary>
         public static EnemySoldier PlaceEnemy(TestGame game, Vector3 near)
         {
             WorldPlanar world = game.MainGameScreen.world;
             return game.Do(() =>
             {
-                CellHigh cell = world.GetCellHigh(new Vector2(near.X, near.Z));
-                cell.AddDestruction(-cell.Destruction);
                 EnemySoldier enemy = new EnemySoldier(world, Ground(world, near.X, near.Z), Vector3.Zero);
                 world.entityManager.Add(enemy);
                 return enemy;

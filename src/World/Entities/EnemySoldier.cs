@@ -152,8 +152,9 @@ namespace NapalmMorning.World.Entities
         {
             base.Update(gameTime);
 
-            // Through AddMorale, so morale stays clamped and falling past -0.9 kills.
-            AddMorale(world.GetCellHigh(new Vector2(position.X, position.Z)).Destruction * 0.001f, false);
+            // Changes Morale directly and skips AddMorale, so the clamp and the death and defect
+            // checks are not applied here; they run at the next AddMorale, such as from Q.
+            Morale += world.GetCellHigh(new Vector2(position.X, position.Z)).Destruction * -0.001f;
 
             // Queues a new attack job every frame for each soldier in range, so the queue can grow
             // without bound while a soldier stays near.
