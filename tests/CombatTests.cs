@@ -41,15 +41,18 @@ namespace NapalmMorning.Tests
             var hud = game.Do(() => (shown: screen.ScoreText.text, caused: Math.Round(CellHigh.DestructionCounter * 100)));
             Assert.StartsWith("Destruction Caused: " + hud.caused + "\n", hud.shown);
 
-            // An attack on a target dead out of reach finishes, and sends no one after it.
+            // An attack on a target dead out of reach finishes, and sends no one after it. The
+            // enemy may have shot some of the keen soldiers by now.
             EnemySoldier fallen = Scene.PlaceEnemy(game, commissar + new Vector3(0, 0, 100));
-            game.Do(() =>
+            Soldier chaser = game.Do(() =>
             {
                 fallen.DoDamage(9001);
-                keen[0].Jobs.Clear();
-                keen[0].AddJob(new Job(new TaskAttack(keen[0], fallen)));
+                Soldier standing = keen.First(s => s.Health >= 0);
+                standing.Jobs.Clear();
+                standing.AddJob(new Job(new TaskAttack(standing, fallen)));
+                return standing;
             });
-            game.WaitUntil(() => keen[0].Jobs.Count == 0, 10);
+            game.WaitUntil(() => chaser.Jobs.Count == 0, 10);
 
             // The first enemy may be dead of the bullets by now.
             Scene.Select(game, Scene.PlaceEnemy(game, commissar + new Vector3(0, 0, -25)));
